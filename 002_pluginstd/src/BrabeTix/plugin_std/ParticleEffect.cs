@@ -1,0 +1,11 @@
+namespace MediaPlugins {
+    /// <summary>
+    /// 粒子エフェクト
+    /// </summary>
+    [EffectElementCategory(EffectElementCategoryKey.Video)]
+    [EffectElementPriority(90.0)]
+    public sealed partial class ParticleEffect : ParticleEffectElement {
+
+        private ParticleEffectElementResource resource;
+    }
+}

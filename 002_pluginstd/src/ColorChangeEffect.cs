@@ -1,0 +1,232 @@
+using System;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Markup;
+
+namespace MediaPlugins
+{
+	/// <summary>
+	/// 色変更エフェクトです。
+	/// </summary>
+	[EffectElementCategory(EffectElementCategoryKey.Corrective)]
+	[EffectElementPriority(101)]
+	public sealed class ColorChangeEffect : SimpleParticleEffectElement
+	{
+		private ColorChangeEffectResource resource;
+		private Vertex vertex;
+
+		/// <summary>
+		/// ColorChangeEffectクラスのインスタンスを初期化します。
+		/// </summary>
+		public ColorChangeEffect()
+		{
+			try
+			{
+				Info.Name         = MessageTable.get("textColorChangeEffectTitle");
+				Info.Auth         = "DravoNia inc.";
+				Info.DetailInfo   = "ColorChange Effect Plugin";
+				Info.CharCode     = "DravoNia.ColorChange";
+				Info.MajorVersion = 1;
+				Info.MinorVersion = 0;
+				Info.BuildVersion = 0;
+				Info.GroupName    = MessageTable.get("textMenuEffect");
+
+				ParamList.Add(new ParamDouble(MessageTable.get("textColorChangeEffectHue"), "Hue", 1, 0, 0)
+				{
+					AnimationIsEnable = true
+				});
+
+				ParamList.Add(new ParamDouble(MessageTable.get("textColorChangeEffectSaturation"), "Saturation", 1, -1, 0)
+				{
+					AnimationIsEnable = true
+				});
+
+				initialize();
+			}
+			catch
+			{
+				Dispose(true);
+				throw;
+			}
+		}
+
+		/// <summary>
+		/// オブジェクトが破棄された時に呼び出されます。
+		/// </summary>
+		private void disposeProc()
+		{
+
+		}
+
+		/// <summary>
+		/// オブジェクトが生成された時に呼び出されます。
+		/// </summary>
+		private void createProc()
+		{
+
+		}
+
+		/// <summary>
+		/// エフェクトのディープコピーを行います。
+		/// </summary>
+		public sealed override object deepCopy()
+		{
+			ColorChangeEffect result = new ColorChangeEffect();
+
+			result.SetPluginResource(resource);
+			result.ParamList = paramDeepCopy();
+
+			return result;
+		}
+
+		/// <summary>
+		/// エフェクトで指定した画像を描画するときに呼び出されます。
+		/// </summary>
+		/// <param name="input">入力テクスチャ</param>
+		/// <param name="output">出力先テクスチャ</param>
+		/// <param name="info">描画情報</param>
+		/// <returns>描画に成功したらtrueを返す</returns>
+		public sealed override bool OnDraw(Texture input, TargetTexture output, DrawSchedule info)
+		{
+			DrawArg drawArg = new DrawArg();
+
+			var paramUID = (ParamDouble)ParamList[0];
+			var paramDOP = (ParamDouble)ParamList[1];
+			var	hue      = (float) paramUID.GetValue(info.renderTime);
+			var sat      = (float) paramDOP.GetValue(info.renderTime);
+
+			resource.ColorShader.SetFloat("hue", hue);
+			resource.ColorShader.SetFloat("saturation", sat);
+			resource.ColorShader.SetFloat("value", 0);
+
+			drawArg.Vertex          = vertex;
+			drawArg.RenderingTarget = output;
+			drawArg.Texture0        = input;
+			drawArg.PixelShader     = resource.ColorShader;
+
+			Drawing.Draw(drawArg);
+
+			return true;
+		}
+
+		/// <summary>
+		/// プラグインリソースを作成します。
+		/// </summary>
+		/// <returns>作成したプラグインリソースを返す</returns>
+		public sealed override PluginResource CreatePluginResource()
+		{
+			ColorChangeEffectResource result = new ColorChangeEffectResource();
+
+			Engine.resetCurrentDir();
+			result.ColorShader = new PixelShaderHLSL("plugins\\ColorChange.fx");
+			createParticleEffectPluginResource(result);
+
+			return result;
+		}
+
+		/// <summary>
+		/// プラグインリソースを設定します。
+		/// </summary>
+		/// <param name="res">設定するプラグインリソース</param>
+		public sealed override void SetPluginResource(PluginResource res)
+		{
+			ColorChangeEffectResource    d = (ColorChangeEffectResource)res;
+			resource = d;
+			base.SetPluginResource(d);
+		}
+
+		/// <summary>
+		/// インスタンスリソースが生成される時に呼び出されます。
+		/// </summary>
+		/// <param name="schd">描画情報</param>
+		/// <param name="setting">オーディオ設定</param>
+		public sealed override void OnCreateInstanceResource(DrawSchedule schd, AudioSetting setting)
+		{
+			vertex = Drawing.CreateRectVertex(1, SourceElement.Width, SourceElement.Height);
+			base.OnCreateInstanceResource(schd, setting);
+			InstanceResourceState = ResourceState.Created;
+		}
+
+		/// <summary>
+		/// インスタンスリソースが破棄される時に呼び出されます。
+		/// </summary>
+		public sealed override void OnClearInstanceResource()
+		{
+			using (vertex)
+			{
+				vertex = null;
+			}
+
+			base.OnClearInstanceResource();
+			InstanceResourceState = ResourceState.NotCreated;
+		}
+
+		/// <summary>
+		/// エフェクトのアイコンを作成します。
+		/// </summary>
+		/// <returns>作成したアイコンを返す</returns>
+		public sealed override UIElement CreateIcon()
+		{
+			try
+			{
+				Assembly      myAssembly  = Assembly.GetExecutingAssembly();
+				FrameworkElement root     = (FrameworkElement)XamlReader.Load(new System.IO.StreamReader(myAssembly.GetManifestResourceStream("ColorChange.xaml"), System.Text.Encoding.UTF8).BaseStream);
+				Image image               = (Image)root.FindName("image");
+
+				if (image != null)
+				{
+					BitmapFrame bitmapFrame = BitmapFrame.Create(myAssembly.GetManifestResourceStream("color_change.png"));
+					image.Source = bitmapFrame;
+				}
+
+				return root;
+			}
+			catch (Exception e)
+			{
+				Debug.Log("Error accessing resources!" + e.Message);
+				Debug.DebugAssert(false);
+				throw;
+			}
+		}
+
+		/// <summary>
+		/// オブジェクトが破棄される時に呼び出されます。
+		/// </summary>
+		/// <param name="disposing">trueならマネージ、アンマネージ両方のリソースが解放される、falseならアンマネージリソースのみ解放される</param>
+		protected sealed override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				try
+				{
+					disposeProc();
+				}
+				finally
+				{
+					//親クラスのDisposeを必ず呼び出す
+					base.Dispose(true);
+				}
+			}
+			else
+			{
+				try
+				{
+					;
+				}
+				finally
+				{
+					//親クラスのDisposeを必ず呼び出す
+					base.Dispose(false);
+				}
+			}
+		}
+	}
+	
+	public sealed class ColorChangeEffectResource : ParticleEffectElementResource
+	{
+		public PixelShaderHLSL ColorShader;
+	}
+}

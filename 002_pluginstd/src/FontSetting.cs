@@ -1,0 +1,179 @@
+using System;
+using System.Windows;
+
+namespace MediaPlugins
+{
+	/// <summary>
+	/// 文字描画を管理するクラス
+	/// </summary>
+	public class FontSetting : IDisposable
+	{
+		/// <summary>
+		/// コンストラクタ
+		/// </summary>
+		public unsafe FontSetting()
+		{
+			is_begin = false;
+			font = null;
+			glyph_bitmap = (sbyte*)Module1.gi(1048576u);
+			d3d_bitmap = (uint*)Module1.gi(4194304u);
+		}
+
+		/// <summary>
+		/// フォントを監理する
+		/// </summary>
+		protected System.Drawing.Font font;
+		protected float size;
+		protected string name;
+
+		protected bool is_begin;
+		protected unsafe Hdc* hdc;
+		protected unsafe void* old_font;
+		protected unsafe sbyte* glyph_bitmap;
+		protected unsafe uint* d3d_bitmap;
+
+		public struct DrawResource
+		{
+			public DrawResource(Texture t_, Vertex v_)
+			{
+				tex = t_;
+				vtx = v_;
+				pitch = 0;
+			}
+
+			public Texture tex;
+			public Vertex vtx;
+			public int pitch;
+		}
+
+
+		~FontSetting()
+		{
+			Dispose(false);
+		}
+
+		unsafe void finalizer_proc()
+		{
+			Module1.gc(d3d_bitmap);
+			Module1.gc(glyph_bitmap);
+		}
+
+		unsafe void disposeProc()
+		{
+			Module1.gc(d3d_bitmap);
+			Module1.gc(glyph_bitmap);
+		}
+
+		/// <summary>
+		/// フォントを指定する
+		/// </summary>
+		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public bool Set(string name_, float size_)
+		{
+			if (font != null)
+			{
+				font.Dispose();
+				font = null;
+			}
+			font = new System.Drawing.Font(name_, size_);
+			name = String.Copy(name_);
+			size = size_;
+			return true;
+		}
+
+		/// <summary>
+		/// デバイスコンテキストを確立する。
+		/// </summary>
+		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool Begin()
+		{
+			if (null == font) return false;
+			hdc = Module1.gh(0);
+			old_font = Module1.gh(hdc, font.ToHfont().ToPointer());
+			is_begin = true;
+			return true;
+		}
+
+		/// <summary>
+		/// デバイスコンテキストを開放する。
+		/// </summary>
+		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public unsafe bool End()
+		{
+			if (!is_begin) return false;
+			Module1.gh(hdc, old_font);
+			return true;
+		}
+
+		/// <summary>
+		/// 有効ならば真を返す。
+		/// </summary>
+		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public bool IsValid()
+		{
+			return is_begin;
+		}
+
+
+		/// <summary>
+		/// フォントの高さをピクセル単位で返す
+		/// </summary>
+		public float GetHeight([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U2)] System.Char code_)
+		{
+			return font.GetHeight();
+		}
+
+
+		/// <summary>
+		/// 現在のフォント情報を返す
+		/// </summary>
+		public float GetSize()
+		{
+			return size;
+		}
+
+		[System.Runtime.CompilerServices.SpecialName]
+		public virtual unsafe FontSetting op_Assign(FontSetting f_)
+		{
+			font = (System.Drawing.Font)f_.font.Clone();
+			is_begin = f_.is_begin;
+			hdc = f_.hdc;
+			old_font = f_.old_font;
+			return this;
+		}
+
+		[System.Runtime.CompilerServices.SpecialName]
+		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public virtual bool op_Inequality(FontSetting f_)
+		{
+			return !op_Equality(f_);
+		}
+
+		[System.Runtime.CompilerServices.SpecialName]
+		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		public virtual bool op_Equality(FontSetting f_)
+		{
+			return (null != font && font.Equals(f_.font)) ? true : false;
+		}
+
+
+		protected virtual unsafe void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				Module1.gc(d3d_bitmap);
+				Module1.gc(glyph_bitmap);
+			}
+			else
+			{
+				finalizer_proc();
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

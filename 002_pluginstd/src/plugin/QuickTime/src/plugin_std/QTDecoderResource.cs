@@ -1,0 +1,33 @@
+using System;
+
+namespace MediaPlugins
+{
+    public sealed class QTDecoderResource : PluginResource
+    {
+        public QTDecoderResource()
+            : base()
+        { }
+
+        private void dtor()
+        {
+        }
+
+        protected void Dispose(bool s)
+        {
+            if(s)
+            {
+                dtor();
+            }
+            else
+            {
+                dtor();
+            }
+        }
+
+        public sealed override void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

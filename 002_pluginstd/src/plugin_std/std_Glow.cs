@@ -1,0 +1,17 @@
+using System.Windows;
+
+using engine;
+using utilities;
+
+namespace MediaPlugins
+{
+	public sealed class GlowResource : ParticleEffectElementResource
+	{
+		public PixelShader extractShader;
+		public PixelShader AveShader;
+		public VertexShader UVShiftShader;
+		public PixelShader addColor;
+		public PixelShader addColorMask;
+		public PixelShader invAddColorMask;
+	}
+}
