@@ -5,13 +5,15 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Markup;
+using melvimex;
+using Drawing = melvimex.Drawing;
 
 namespace MediaPlugins
 {
 	/// <summary>
 	/// 明るさ調整エフェクトです。
 	/// </summary>
-	[EffectElementCategory(EffectElementCategoryKey.Corrective)]
+	[EffectElementCategory(EffectElementCategoryKey.Tuning)]
 	[EffectElementPriority(102)]
 	public sealed class BrightnessEffect : SimpleParticleEffectElement
 	{
@@ -158,7 +160,7 @@ namespace MediaPlugins
 			}
 
 			base.OnClearInstanceResource();
-			InstanceResourceState = ResourceState.NotCreated;
+			InstanceResourceState = ResourceState.None;
 		}
 
 		/// <summary>

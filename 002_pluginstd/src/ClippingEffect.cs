@@ -6,13 +6,15 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Markup;
 using System.Collections.Generic;
+using melvimex;
+using Drawing = melvimex.Drawing;
 
 namespace MediaPlugins
 {
 	/// <summary>
 	/// すぐ上のレイヤーの不透明度でこのレイヤーを丸くクリッピングするエフェクトです。
 	/// </summary>
-	[EffectElementCategory(EffectElementCategoryKey.PostProcessing)]
+	[EffectElementCategory(EffectElementCategoryKey.Effect)]
 	[EffectElementPriority(70)]
 	public sealed class ClippingEffect : CustomParticleEffectElement
 	{
@@ -99,8 +101,8 @@ namespace MediaPlugins
 			if (Opacity >= 1.0)
 				return false;
 
-			TargetTexture tex = new TargetTexture(output.Width, output.Height, output.actualWidth, output.actualHeight, ColorFmt.Surface);
-			procAndRender(null, tex, info, DrawArg.DestColorOp.Transparent);
+			TargetTexture tex = new TargetTexture(output.Width, output.Height, output.actualWidth, output.actualHeight, ColorFmt.A8R8G8B8);
+			procAndRender(null, tex, info, DrawArg.DestColorOp.Alpha);
 
 			DrawArg drawArg = new DrawArg();
 			drawArg.RenderingTarget = output;
@@ -199,7 +201,7 @@ namespace MediaPlugins
 				vertex = null;
 			}
 			
-			InstanceResourceState = ResourceState.NotCreated;
+			InstanceResourceState = ResourceState.None;
 			base.OnClearInstanceResource();
 		}
 

@@ -5,13 +5,15 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Markup;
+using melvimex;
+using Drawing = melvimex.Drawing;
 
 namespace MediaPlugins
 {
 	/// <summary>
 	/// 色変更エフェクトです。
 	/// </summary>
-	[EffectElementCategory(EffectElementCategoryKey.Corrective)]
+	[EffectElementCategory(EffectElementCategoryKey.Tuning)]
 	[EffectElementPriority(101)]
 	public sealed class ColorChangeEffect : SimpleParticleEffectElement
 	{
@@ -161,7 +163,7 @@ namespace MediaPlugins
 			}
 
 			base.OnClearInstanceResource();
-			InstanceResourceState = ResourceState.NotCreated;
+			InstanceResourceState = ResourceState.None;
 		}
 
 		/// <summary>

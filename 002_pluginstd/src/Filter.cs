@@ -8,10 +8,7 @@ using System.Windows.Media.Imaging;
 using System.Reflection;
 using System.Windows.Controls;
 
-using utilities;
-using utilities.GUI;
-using engine;
-using dshowclr;
+using melvimex;
 
 namespace MediaPlugins
 {
@@ -30,7 +27,7 @@ namespace MediaPlugins
 	/// <summary>
 	/// 『明りょうぶれ効果』フィルタプラグイン本体
 	/// </summary>
-	[EffectElementCategory(EffectElementCategoryKey.StabilizeFilter)]
+	[EffectElementCategory(EffectElementCategoryKey.Effect)]
 	[EffectElementPriority(80f)]
 	public sealed class BlindEffect : CustomParticleEffectElement
 	{
@@ -64,7 +61,7 @@ namespace MediaPlugins
 			{
 				DrawArg arg = new DrawArg();
 				arg.RenderingTarget = cycletarget.GetTargetTexture();
-				arg.TextureFilter = TextureFiltering.Bilinear;
+				arg.TextureFilter = TextureFiltering.Linear;
 				arg.Vertex = vertex4_512x256;
 
 				// 一回目はソース、それ以降はリングバッファから取得
@@ -137,19 +134,19 @@ namespace MediaPlugins
 					dest.Height,
 					dest.actualWidth,
 					dest.actualHeight,
-					GraphicsUtil.ColorFmt.A8R8G8B8
+					ColorFmt.A8R8G8B8
 					);
 				this.procAndRender(
 					null,
 					tex,
 					info,
-					DrawArg.DestColorOp.Lighten
+					DrawArg.DestColorOp.SmoothAdd
 					);
 
 				// ぶれフィルタ効果
 				DrawArg arg = new DrawArg();
 				arg.RenderingTarget = dest;
-				arg.TextureFilter = TextureFiltering.Bilinear;
+				arg.TextureFilter = TextureFiltering.Linear;
 				arg.Vertex = vertex_mask;
 				arg.Texture0 = tex;
 				arg.Texture1 = source;
@@ -186,7 +183,7 @@ namespace MediaPlugins
 				DrawArg arg = new DrawArg();
 				atr = new TargetTexture(atrw, atrh, dest.actualWidth, dest.actualHeight);
 				arg.RenderingTarget = atr;
-				arg.TextureFilter = TextureFiltering.Bilinear;
+				arg.TextureFilter = TextureFiltering.Linear;
 				arg.Vertex = vertex4_band_l;
 				arg.Texture0 = source;
 
@@ -199,13 +196,13 @@ namespace MediaPlugins
 					dest.Height,
 					dest.actualWidth,
 					dest.actualHeight,
-					GraphicsUtil.ColorFmt.A8R8G8B8
+					ColorFmt.A8R8G8B8
 					);
 				this.procAndRender(
 					null,
 					blndout,
 					info,
-					DrawArg.DestColorOp.Lighten
+					DrawArg.DestColorOp.SmoothAdd
 					);
 
 				DrawArg arg = new DrawArg();
@@ -451,7 +448,7 @@ namespace MediaPlugins
 					output.Height,
 					output.actualWidth,
 					output.actualHeight,
-					GraphicsUtil.ColorFmt.A8R8G8B8
+					ColorFmt.A8R8G8B8
 				);
 
 				// ブラー効果をmiddleに描く
@@ -552,7 +549,7 @@ namespace MediaPlugins
 			if (this.vertex4_512x256 != null) { this.vertex4_512x256.Dispose(); this.vertex4_512x256 = null; }
 			if (this.vertex4_shift != null) { this.vertex4_shift.Dispose(); this.vertex4_shift = null; }
 
-			this.InstanceResourceState = ResourceState.Cleared;
+			this.InstanceResourceState = ResourceState.None;
 			base.OnClearInstanceResource();
 		}
 
@@ -612,7 +609,7 @@ namespace MediaPlugins
 	/// 『ぼかし効果』フィルタプラグイン本体
 	/// </summary>
 	[EffectElementPriority(50f)]
-	[EffectElementCategory(EffectElementCategoryKey.BlurFilter)]
+	[EffectElementCategory(EffectElementCategoryKey.Effect)]
 	public sealed class BlurEffect : CustomParticleEffectElement
 	{
 		#region フィールド
@@ -730,7 +727,7 @@ namespace MediaPlugins
 			{
 				DrawArg arg = new DrawArg();
 				arg.RenderingTarget = cycletarget.GetTargetTexture();
-				arg.TextureFilter = TextureFiltering.Bilinear;
+				arg.TextureFilter = TextureFiltering.Linear;
 				arg.Vertex = vertex4_512x256;
 
 				// ソースか前フレームのターゲットか選択
@@ -799,18 +796,18 @@ namespace MediaPlugins
 					output.Height,
 					output.actualWidth,
 					output.actualHeight,
-					GraphicsUtil.ColorFmt.A8R8G8B8
+					ColorFmt.A8R8G8B8
 				);
 				// ベース描画をLightenで合成
 				this.procAndRender(null, tempback, info,
-					DrawArg.DestColorOp.Lighten
+					DrawArg.DestColorOp.SmoothAdd
 				);
 
 				// Effect
 				{
 					DrawArg arg = new DrawArg();
 					arg.RenderingTarget = output;
-					arg.TextureFilter = TextureFiltering.Bilinear;
+					arg.TextureFilter = TextureFiltering.Linear;
 					arg.Vertex = vertex_mask;
 					arg.Texture0 = tempback;
 					arg.Texture1 = input;
@@ -829,7 +826,7 @@ namespace MediaPlugins
 				// 前の結果をそのま出力
 				DrawArg arg = new DrawArg();
 				arg.RenderingTarget = output;
-				arg.TextureFilter = TextureFiltering.Bilinear;
+				arg.TextureFilter = TextureFiltering.Linear;
 				arg.Vertex = vertex4_getref;
 				arg.Texture0 = cycletarget.GetRefTexture();
 				Drawing.Draw(arg);
@@ -903,7 +900,7 @@ namespace MediaPlugins
 			if (this.vertex4_getref != null) { this.vertex4_getref.Dispose(); this.vertex4_getref = null; }
 			if (this.vertex_mask != null) { this.vertex_mask.Dispose(); this.vertex_mask = null; }
 			if (this.vertex4_512x256 != null) { this.vertex4_512x256.Dispose(); this.vertex4_512x256 = null; }
-			this.InstanceResourceState = ResourceState.Cleared;
+			this.InstanceResourceState = ResourceState.None;
 			base.OnClearInstanceResource();
 		}
 

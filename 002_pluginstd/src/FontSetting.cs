@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using melvimex;
 
 namespace MediaPlugins
 {
@@ -15,8 +16,8 @@ namespace MediaPlugins
 		{
 			is_begin = false;
 			font = null;
-			glyph_bitmap = (sbyte*)Module1.gi(1048576u);
-			d3d_bitmap = (uint*)Module1.gi(4194304u);
+			glyph_bitmap = (sbyte*)MyAllocHandle.alloc(1048576u);
+			d3d_bitmap = (uint*)MyAllocHandle.alloc(4194304u);
 		}
 
 		/// <summary>
@@ -54,14 +55,14 @@ namespace MediaPlugins
 
 		unsafe void finalizer_proc()
 		{
-			Module1.gc(d3d_bitmap);
-			Module1.gc(glyph_bitmap);
+			MyAllocHandle.free(d3d_bitmap);
+			MyAllocHandle.free(glyph_bitmap);
 		}
 
 		unsafe void disposeProc()
 		{
-			Module1.gc(d3d_bitmap);
-			Module1.gc(glyph_bitmap);
+			MyAllocHandle.free(d3d_bitmap);
+			MyAllocHandle.free(glyph_bitmap);
 		}
 
 		/// <summary>
@@ -161,8 +162,8 @@ namespace MediaPlugins
 		{
 			if (disposing)
 			{
-				Module1.gc(d3d_bitmap);
-				Module1.gc(glyph_bitmap);
+				MyAllocHandle.free(d3d_bitmap);
+				MyAllocHandle.free(glyph_bitmap);
 			}
 			else
 			{

@@ -70,6 +70,11 @@ namespace melvimex {
 		[return: MarshalAs(UnmanagedType.U1)]
 		public abstract bool OnDraw(Texture input, TargetTexture output, DrawSchedule info);
 
+		/// <summary>エフェクトのアイコンを作る</summary>
+		public virtual System.Windows.UIElement CreateIcon() {
+			return null;
+		}
+
 		[return: MarshalAs(UnmanagedType.U1)]
 		public override bool isReadyToDraw(DrawSchedule schd)
 		{

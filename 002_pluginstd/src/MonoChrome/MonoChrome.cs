@@ -8,14 +8,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media.Imaging;
+using melvimex;
 
-using ExEdit;
-using Exedit;
 
 namespace MediaPlugins{
     //モノクロエフェクト////////////////////////////////////////////////////////////////////////////
     [EffectElementPriority(11.0),
-	EffectElementCategory(EffectElementCategoryKey.Parameter)]
+	EffectElementCategory(EffectElementCategoryKey.Effect)]
 	public sealed class MonoChrome : CustomParticleEffectElement
 	{
 		private MonoChromeResource mMonoChromeResource;
@@ -102,13 +101,13 @@ namespace MediaPlugins{
 				// とりあえず、パイプ前画像をレンダリングする
 				TargetTexture Zero_pipe_Image = new TargetTexture(
 					output.Width,output.Height,
-					output.actualWidth,output.actualHeight,ColorFmt.R8G8B8A8);
+					output.actualWidth,output.actualHeight,ColorFmt.A8R8G8B8);
 				//パイプ前画像のレンダリング
 				procAndRender(
 					null,
 					Zero_pipe_Image,
 					info,
-					DrawArg.DestColorOp.DoNoThing);
+					DrawArg.DestColorOp.None);
 
 				//モノクロをかける
 				DrawArg dc = new DrawArg();
@@ -283,7 +282,7 @@ namespace MediaPlugins{
 				true
 				);
 
-			this.InstanceResourceState = ResourceState.Constructed;
+			this.InstanceResourceState = ResourceState.Created;
 			base.OnCreateInstanceResource(schd,setting);
 		}
 
@@ -298,7 +297,7 @@ namespace MediaPlugins{
 				this.vMonoChromeTexCrd = null;
 			}
 			
-			this.InstanceResourceState = ResourceState.Defalted;
+			this.InstanceResourceState = ResourceState.None;
 			base.OnClearInstanceResource();
 		}
 

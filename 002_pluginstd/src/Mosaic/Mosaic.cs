@@ -7,16 +7,15 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media.Imaging;
+using melvimex;
 
-using ExEdit;
-using Exedit;
 
 namespace MediaPlugins{
     public sealed class MosaicEffectResource : ParticleEffectElementResource
     {
     }
 
-    [EffectElementCategory(EffectElementCategoryKey.Parameter),
+    [EffectElementCategory(EffectElementCategoryKey.Effect),
         EffectElementPriority(13.0)]
     public sealed class MosaicEffect : CustomParticleEffectElement
     {
@@ -120,13 +119,13 @@ namespace MediaPlugins{
 				//とりあえず、パイプ前画像をレンダリングする
 				TargetTexture Zero_pipe_Image = new TargetTexture(
 					output.Width,output.Height,
-                    output.actualWidth,output.actualHeight,ColorFmt.R8G8B8A8);
+                    output.actualWidth,output.actualHeight,ColorFmt.A8R8G8B8);
 				//パイプ前画像のレンダリング
                 this.procAndRender(
                     null,
                     Zero_pipe_Image,
                     info,
-                    DrawArg.DestColorOp.DoNoThing);
+                    DrawArg.DestColorOp.None);
 
 				//パイプ前画像をマスクにして合成
 				DrawArg masmsk = new DrawArg();
@@ -217,7 +216,7 @@ namespace MediaPlugins{
 				true //倒立
                 );
 
-			this.InstanceResourceState = ResourceState.Constructed;
+			this.InstanceResourceState = ResourceState.Created;
 			base.OnCreateInstanceResource(schd,setting);
 		}
 
@@ -246,7 +245,7 @@ namespace MediaPlugins{
                 this.vMosaicTileTexCrd = null;
 			}
 
-			this.InstanceResourceState = ResourceState.Defalted;
+			this.InstanceResourceState = ResourceState.None;
 			base.OnClearInstanceResource();
 		}
 		

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using melvimex;
 
 // ロック状態を表す文字列
 internal struct StringDefaults

@@ -10,16 +10,15 @@ using System.Windows.Markup;
 using System.Reflection;
 using System.Windows.Ink;
 
-using engine;
-using utilities;
-using Drawing = engine.Drawing;
+using melvimex;
+using Drawing = melvimex.Drawing;
 
 namespace MediaPlugins
 {
 	///<summary>デジタルインクエフェクト</summary>
 	///<remarks>タブレットで書いたストロークをフレームに重ねて描画する</remarks>
 	[EffectElementPriorityAttribute(100d)]
-	[EffectElementCategoryAttribute(EffectElementCategoryKey.Image)]
+	[EffectElementCategoryAttribute(EffectElementCategoryKey.Pen)]
 	public sealed class DigitalInkEffect : EffectElement
 	{
 #region 知らないと使えないメソッドなど
@@ -257,7 +256,7 @@ namespace MediaPlugins
 							arg.RenderingTarget = output;
 							arg.TextureFilter = TextureFiltering.Linear;
 							arg.Vertex = strokeVertex;
-							arg.destColorOp=DrawArg.DestColorOp.AddSigned;
+							arg.destColorOp=DrawArg.DestColorOp.Add;
 							arg.Texture0 = frameTexture;
 							Drawing.Draw(arg);
 						}
@@ -284,7 +283,7 @@ namespace MediaPlugins
 		public sealed override bool isResourceReady(DrawSchedule schd)
 		{
 			// リソースの読み込み中であるなら
-			if(InstanceResourceState == ResourceState.Loading)
+			if(InstanceResourceState == ResourceState.Creating)
 			{
 				// 生成中のリソースがある前提
 				Debug.Assert(_Resource != null);
@@ -295,7 +294,7 @@ namespace MediaPlugins
 					return false;
 
 				res.IsCreated = true;
-				InstanceResourceState = ResourceState.Active;
+				InstanceResourceState = ResourceState.Created;
 
 				// 生成されたリソースを受け取る
 				var r = _Resource;
@@ -334,7 +333,7 @@ namespace MediaPlugins
 #region 描画可能かどうかのチェック
 		public sealed override bool isReadyToDraw(DrawSchedule schd)
 		{
-			Debug.Assert(InstanceResourceState == ResourceState.Active);
+			Debug.Assert(InstanceResourceState == ResourceState.Created);
 			return _renderingCompleted;
 		}
 #endregion
@@ -378,7 +377,7 @@ namespace MediaPlugins
 			}
 
 			// 初期化が終わった状態の時に解放
-			if (InstanceResourceState == ResourceState.Active)
+			if (InstanceResourceState == ResourceState.Created)
 			{
 				var vertex = _rectVertex;
 				if (vertex != null)
@@ -455,7 +454,7 @@ namespace MediaPlugins
 		// 描画し直す必要があれば true を返す
 		private bool _DrawStrokeData(DrawSchedule schd)
 		{
-			Debug.Assert(InstanceResourceState == ResourceState.Active );
+			Debug.Assert(InstanceResourceState == ResourceState.Created );
 			bool firstTime = ( _renderingCompleted == false );
 
 			var digitalInkProperty = (DigitalInkProperty)DigitalInkPropertySetting.getSetting( ParamList, SourceElement, schd.renderTime);

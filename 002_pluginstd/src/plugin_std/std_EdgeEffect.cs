@@ -6,8 +6,7 @@ using System.Reflection;
 using System.Collections.Generic;
 using System.IO;
 
-using engine;
-using utilities;
+using melvimex;
 
 namespace MediaPlugins
 {
@@ -19,7 +18,7 @@ namespace MediaPlugins
 		public VertexShader vertexShader = null;
 		public PixelShader pixelShader = null;
 	}
-	[EffectElementCategoryAttribute(EffectElementCategoryKey.Framework)]
+	[EffectElementCategoryAttribute(EffectElementCategoryKey.Effect)]
 	[EffectElementPriorityAttribute(52d)]
 	public sealed class EdgeEffect : SimpleParticleEffectElement
 	{
@@ -236,7 +235,7 @@ namespace MediaPlugins
 			var y = SourceElement.Height;
 			_Vertex = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1, x, y, true);
 			base.OnCreateInstanceResource(schd, setting);
-			InstanceResourceState = ResourceState.Active;
+			InstanceResourceState = ResourceState.Created;
 		}
 
 		// リソース解放

@@ -1,7 +1,6 @@
 using System.Windows;
 
-using engine;
-using utilities;
+using melvimex;
 
 namespace MediaPlugins
 {

@@ -1,8 +1,10 @@
+using melvimex;
+
 namespace MediaPlugins {
     /// <summary>
     /// 粒子エフェクト
     /// </summary>
-    [EffectElementCategory(EffectElementCategoryKey.Video)]
+    [EffectElementCategory(EffectElementCategoryKey.Effect)]
     [EffectElementPriority(90.0)]
     public sealed partial class ParticleEffect : ParticleEffectElement {
 

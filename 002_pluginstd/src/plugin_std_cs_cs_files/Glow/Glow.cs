@@ -8,13 +8,15 @@ using System.Reflection;
 using System.Collections.Generic;
 using System.Text;
 using System.Windows.Media.Imaging;
+using melvimex;
+using Drawing = melvimex.Drawing;
 
 
 #pragma warning disable 1591
 namespace MediaPlugins{
 
     [EffectElementPriority(14.0)]
-    [EffectElementCategory(EffectElementCategoryKey.VIDEO_AND_AUDIO)]
+    [EffectElementCategory(EffectElementCategoryKey.Effect)]
 
     public sealed class Glow : CustomParticleEffectElement
     {
@@ -138,7 +140,7 @@ namespace MediaPlugins{
             for(int i = 0; i < softness; ++i) {
                 DrawArg arg = extractArg;
                 arg.RenderingTarget = cTarget.GetTargetTexture();  // 描画先
-                arg.TextureFilter = TextureFiltering.LINEAR;
+                arg.TextureFilter = TextureFiltering.Linear;
                 arg.Vertex = vQuad;
                 arg.Texture0 = cTarget.GetRefTexture();
                 arg.Texture1 = cTarget.GetRefTexture();
@@ -194,7 +196,7 @@ namespace MediaPlugins{
                 arg3.Texture0 = cTarget.GetRefTexture();
                 arg3.Texture1 = blackTarget;
                 arg3.destColorOp = DrawArg.DestColorOp.Add;
-                arg3.TextureFilter = TextureFiltering.LINEAR;
+                arg3.TextureFilter = TextureFiltering.Linear;
                 if(isInvertMask) { // 黒丸反転チェックボックスチェック時
                     arg3.PixelShader = r.invAddColorMask;
                 } else {
@@ -210,7 +212,7 @@ namespace MediaPlugins{
                 arg2.RenderingTarget = output;
                 arg2.Texture0 = cTarget.GetRefTexture();
                 arg2.destColorOp = DrawArg.DestColorOp.Add;
-                arg2.TextureFilter = TextureFiltering.LINEAR;
+                arg2.TextureFilter = TextureFiltering.Linear;
                 arg2.PixelShader = r.addColor;
                 // 定数
                 List<Vector4> PSConstants2;
@@ -342,7 +344,7 @@ namespace MediaPlugins{
             vQuadReverseExtract = Drawing.CreateRectVertex(1, base.SourceElement.Width, base.SourceElement.Height, false);
             vQuad = Drawing.CreateRectVertex(1, 256, 256);
 
-            InstanceResourceState = ResourceState.INITIALIZED;
+            InstanceResourceState = ResourceState.Created;
 
             base.OnCreateInstanceResource(schd, setting);
         }
@@ -370,7 +372,7 @@ namespace MediaPlugins{
             }
 
             //親クラスの後処理を呼び出し
-            InstanceResourceState = ResourceState.NONE;
+            InstanceResourceState = ResourceState.None;
             base.OnClearInstanceResource();
         }
 

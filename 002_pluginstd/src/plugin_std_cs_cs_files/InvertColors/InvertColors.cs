@@ -7,6 +7,8 @@ using System.Windows.Media;
 using System.Reflection;
 using System.Text;
 using System.Windows.Media.Imaging;
+using melvimex;
+using Drawing = melvimex.Drawing;
 
 #pragma warning disable 1591
 namespace MediaPlugins {
@@ -16,7 +18,7 @@ namespace MediaPlugins {
         public PixelShader withMask;
         public PixelShader withInvMask;
     }
-    [EffectElementCategory(EffectElementCategoryKey.VIDEO_AND_AUDIO)]
+    [EffectElementCategory(EffectElementCategoryKey.Effect)]
     [EffectElementPriority(12.0)]
     public sealed class InvertColors : CustomParticleEffectElement
     {
@@ -207,7 +209,7 @@ namespace MediaPlugins {
             vQuadReverse = Drawing.CreateRectVertex(2,
                 base.SourceElement.Width, base.SourceElement.Height, true);
 
-            InstanceResourceState = ResourceState.INITIALIZED;
+            InstanceResourceState = ResourceState.Created;
 
             base.OnCreateInstanceResource(schd, setting);
         }
@@ -229,7 +231,7 @@ namespace MediaPlugins {
             }
 
             //親クラスの後処理を呼び出し
-            InstanceResourceState = ResourceState.NONE;
+            InstanceResourceState = ResourceState.None;
             base.OnClearInstanceResource();
         }
 

@@ -1,4 +1,6 @@
 #pragma warning disable 1591
+using melvimex;
+
 namespace MediaPlugins {
 	public sealed class MonoChromeResource : ParticleEffectElementResource
 	{

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading;
-using System.Diagnostics;
+using melvimex;
 
 namespace MediaPlugins
 {
@@ -39,7 +39,7 @@ namespace MediaPlugins
         // ロード終了後ぽ後始末
         private void releaseLoading()
         {
-            if (this.InstanceResourceState == ResourceState.Loaded)
+            if (this.InstanceResourceState == ResourceState.Created)
             {
                 if (player != null) { player.Dispose(); player = null; }
                 if (vertex_ != null) { vertex_.Dispose(); vertex_ = null; }
@@ -53,7 +53,7 @@ namespace MediaPlugins
                 }
             }
             audioFirstFrameChecker = false;
-            this.InstanceResourceState = ResourceState.Unloaded;
+            this.InstanceResourceState = ResourceState.None;
         }
 
         #endregion
@@ -108,9 +108,9 @@ namespace MediaPlugins
         public override sealed void onPreDraw(DrawSchedule next_schedule)
         {
             // 待機 -> 上演開始でも準備をはじめておく
-            if (this.InstanceResourceState == ResourceState.Loaded)
+            if (this.InstanceResourceState == ResourceState.Created)
             {
-                bool need_audio = (next_schedule.state == PlayState.Going);
+                bool need_audio = (next_schedule.state == PlayState.PLAY_FORWARD);
                 player.fetch(
                     next_schedule.isSeeked,
                     need_audio,
@@ -122,7 +122,7 @@ namespace MediaPlugins
 
         public override sealed void OnDraw(TargetTexture output, DrawSchedule info)
         {
-            Debug.Assert(this.InstanceResourceState == ResourceState.Loaded);
+            Debug.Assert(this.InstanceResourceState == ResourceState.Created);
 
             // フレームを描画する
             player.getImage(dynamic_texture_);
@@ -130,9 +130,9 @@ namespace MediaPlugins
             DrawArg arg = new DrawArg();
             arg.Vertex = vertex_;
             arg.RenderingTarget = output;
-            arg.Texture0 = (MediaPlugins.Texture)dynamic_texture_;
+            arg.Texture0 = (melvimex.Texture)dynamic_texture_;
             {
-                var view = (MediaPlugins.Surface)dynamic_texture_;
+                var view = (melvimex.Surface)dynamic_texture_;
                 if (view.Width != output.Width || arg.Texture0.Height != output.Height)
                 {
                     arg.TextureFilter = TextureFiltering.Linear;
@@ -156,7 +156,7 @@ namespace MediaPlugins
             pp.IsReady = true;
             // スレッド起動
             ThreadPool.QueueUserWorkItem(th_param, local_thread_params);
-            this.InstanceResourceState = ResourceState.Loading;
+            this.InstanceResourceState = ResourceState.Creating;
         }
         public override sealed void OnClearInstanceResource()
         {
@@ -167,10 +167,10 @@ namespace MediaPlugins
         }
         public override sealed bool isReadyToDraw(DrawSchedule schd)
         {
-            if (this.InstanceResourceState == ResourceState.Loaded)
+            if (this.InstanceResourceState == ResourceState.Created)
             {
                 // 一時停止制御
-                if (schd.state == PlayState.Suspend)
+                if (schd.state == PlayState.PAUSE)
                 {
                     player.Pause(true);
                 }
@@ -204,7 +204,7 @@ namespace MediaPlugins
 
         public override sealed AudioPacket onRenderAudio(DrawSchedule info)
         {
-            if (this.InstanceResourceState != ResourceState.Loaded)
+            if (this.InstanceResourceState != ResourceState.Created)
             {
                 Debug.Print("### ERROR ! in RenderAudio");
                 return null;

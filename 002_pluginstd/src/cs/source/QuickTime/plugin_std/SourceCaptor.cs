@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.Diagnostics;
+using melvimex;
 
 namespace MediaPlugins
 {
@@ -115,7 +115,7 @@ namespace MediaPlugins
             dshow_.OnRenderedVideoData += OnRenderedSampleVideoData;
             dshow_.OnRenderedAudioData += OnRenderedSampleAudioData;
             dshow_.OnResolutionChangedEvt += OnResolutionChanged;
-            this.InstanceResourceState = ResourceState.Loaded;
+            this.InstanceResourceState = ResourceState.Created;
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace MediaPlugins
                 dshow_.Dispose();
             }
             dshow_ = null;
-            this.InstanceResourceState = ResourceState.Unloaded;
+            this.InstanceResourceState = ResourceState.None;
         }
 
         /// <summary>
@@ -329,7 +329,7 @@ namespace MediaPlugins
         /// </summary>
         public override sealed CaptureOutputFormat GetOutputFormat()
         {
-            return dshow_ != null ? dshow_.GetOutputFormat() : CaptureOutputFormat.Normal;
+            return dshow_ != null ? dshow_.GetOutputFormat() : CaptureOutputFormat.unknown;
         }
 
         /// <summary>
@@ -337,7 +337,7 @@ namespace MediaPlugins
         /// </summary>
         public override sealed CapturePreviewVideoRenderFormat GetPreviewVideoRenderFormat()
         {
-            return dshow_ != null ? dshow_.GetPreviewVideoRenderFormat() : CapturePreviewVideoRenderFormat.FullSizeDefault;
+            return dshow_ != null ? dshow_.GetPreviewVideoRenderFormat() : CapturePreviewVideoRenderFormat.standard;
         }
 
         /// <summary>
