@@ -309,6 +309,7 @@ public unsafe sealed partial class CaptureGraph : CaptureSourceElement
         }
         Engine.soundStop(this);
         base.InstanceResourceState=ResourceState.None;
+        if(instanceResourceCreated) raise_onStopRendering(this);
     }
 
     /// <summary>

@@ -271,6 +271,22 @@ namespace MediaPlugins
 #endregion
 
 		#region リソースのコントロール
+		// インスタンスリソース生成: 頂点とテクスチャは別スレッドで作り isResourceReady で受け取る
+		public sealed override unsafe void OnCreateInstanceResource(DrawSchedule schd, AudioSetting setting)
+		{
+			_lockObject = new Object();
+			_frameTextureBuf = NativeMethods.New();
+			_renderingCompleted = false;
+			var res = new PendingResources();
+			res.Width = SourceElement.Width;
+			res.Height = SourceElement.Height;
+			res.HasFailed = true;
+			_Resource = res;
+			ThreadPool.QueueUserWorkItem(CreateResourceThreadFunc, res);
+			InstanceResourceState = ResourceState.Creating;
+			_initializeThread();
+		}
+
 		// インスタンスリソース解放
 		public sealed override void OnClearInstanceResource()
 		{

@@ -24,6 +24,10 @@ internal class MoveTransitionLoader {
 internal class MoveTransitionSource : MoveTransitionLoader {
     private float transitionArgument;
 
+    internal MoveTransitionSource(float argument) {
+        transitionArgument = argument;
+    }
+
     public melvimex.ITransition CreateTransition() {
         return new mv(transitionArgument);
     }

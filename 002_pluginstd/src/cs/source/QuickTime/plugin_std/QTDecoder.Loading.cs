@@ -1,0 +1,85 @@
+using System;
+using System.Threading;
+using melvimex;
+
+namespace MediaPlugins
+{
+    public sealed partial class QTDecoder
+    {
+        /// <summary>ファイルを読めなかった理由(メディア情報の読み込み、またはリソース生成の失敗)。なければ null</summary>
+        public Exception Error { get; private set; }
+
+        // スレッド: StartTime の位置でプレーヤーを開き、頂点とテクスチャを作る
+        private void local_thread_entry(object param)
+        {
+            DecodeContext pp = (DecodeContext)param;
+            try
+            {
+                pp.Player = new QTPlayer(fileUri, pp.StartTime);
+                MediaInfo info = pp.Player.Info;
+                pp.MediaInfo = info;
+                pp.Vertex = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1, info.width, info.height);
+                pp.Texture = new DynamicTexture(info.width, info.height, ColorFmt.A8R8G8B8);
+            }
+            catch (Exception e)
+            {
+                pp.Error = e;
+                pp.Failed = true;
+            }
+            if (pp.CancelRequested || pp.Failed)
+            {
+                if (pp.Player != null) { pp.Player.Dispose(); pp.Player = null; }
+                if (pp.Vertex != null) { pp.Vertex.Dispose(); pp.Vertex = null; }
+                if (pp.Texture != null) { pp.Texture.Dispose(); pp.Texture = null; }
+            }
+            Volatile.Write(ref pp.IsActive, false);
+        }
+
+        // スレッドが終わっていれば結果を受け取り、Creating から Created (失敗なら None) に遷移する
+        public override sealed bool isResourceReady(DrawSchedule schd)
+        {
+            DecodeContext pp = local_thread_params;
+            if (this.InstanceResourceState == ResourceState.Creating && !Volatile.Read(ref pp.IsActive))
+            {
+                this.Error = pp.Error;
+                local_thread_params = null;
+                if (pp.Failed)
+                {
+                    this.InstanceResourceState = ResourceState.None;
+                }
+                else
+                {
+                    player = pp.Player;
+                    vertex_ = pp.Vertex;
+                    dynamic_texture_ = pp.Texture;
+                    media_info = pp.MediaInfo;
+                    this.InstanceResourceState = ResourceState.Created;
+                }
+            }
+            return base.isResourceReady(schd);
+        }
+
+        public override sealed void initMediaInfo(bool force_init)
+        {
+            if (media_info == null || force_init)
+            {
+                try
+                {
+                    long audio_duration;
+                    media_info = QTPlayer.readMediaInfo(fileUri, out audio_duration);
+                }
+                catch (Exception e)
+                {
+                    // メディアでなければ情報なしのまま。理由は Error で見られる
+                    this.Error = e;
+                    media_info = null;
+                }
+            }
+        }
+
+        public override sealed void setMediaInfo(ValueType info)
+        {
+            media_info = info;
+        }
+    }
+}
