@@ -26,7 +26,7 @@ public static unsafe class Module1
 	public static void* gh(Hdc* hdc, void* obj)
 	{
 		void* old = hdc->selected;
-		hdc->selected = obj; old = obj;
+		hdc->selected = obj;
 		return old;
 	}
 }
