@@ -1,4 +1,5 @@
-// 代役: Windows GDI のデバイスコンテキスト (GetDC, SelectObject)。画面の DC をひとつ持ち、選ばれているオブジェクトを覚える。
+// Stand-in for the Windows GDI device context (GetDC, SelectObject as Module1.gh, and Hdc): one screen device
+// context that remembers the object selected into it.
 using System.Runtime.InteropServices;
 
 public unsafe struct Hdc

@@ -1,5 +1,5 @@
-// 代役: C++ の std::vector<sbyte> (DigitalInkEffect がストロークのビットマップを受け取るネイティブバッファ)。
-// 配置は元の 32 ビット版のまま: +12 に先頭、+16 に末尾、+20 に確保した領域の末尾のアドレス。
+// Stand-in for C++'s std::vector<sbyte> (NativeBuffer, NativeMethods), through which DigitalInkEffect copies its
+// stroke bitmap. Laid out as the original 32-bit build: first element at +12, last at +16, end of storage at +20.
 using System;
 using System.Runtime.InteropServices;
 

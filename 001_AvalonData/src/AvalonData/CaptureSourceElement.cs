@@ -57,14 +57,6 @@ namespace melvimex
 		{
 			get { return this.info.frameRate; }
 		}
-		public override long OneFrameTime
-		{
-			get
-			{
-				double frame_rate = this.FrameRate;
-				return (0.0 < frame_rate) ? (long)(1.0E+9 / frame_rate) : 0;
-			}
-		}
 		public virtual bool HasVideo
 		{
 			[return: MarshalAs(UnmanagedType.U1)]

@@ -35,7 +35,15 @@ namespace melvimex
 			get { return this.Height; }
 		}
 
-		public abstract long OneFrameTime { get; }
+		/// <summary>1フレームの時間 (フレームレートがなければ 0)</summary>
+		public virtual long OneFrameTime
+		{
+			get
+			{
+				double frame_rate = this.FrameRate;
+				return (0.0 < frame_rate) ? (long)(1.0E+9 / frame_rate) : 0;
+			}
+		}
 		public abstract double FrameRate { get; }
 		public abstract bool hasVisual { [return: MarshalAs(UnmanagedType.U1)] get; }
 		public abstract bool hasAudio { [return: MarshalAs(UnmanagedType.U1)] get; }
@@ -90,11 +98,6 @@ namespace melvimex
 		{
 			effect.SourceElement = this;
 			this.effectList.Add(effect);
-		}
-
-		public int EffectCount
-		{
-			get { return this.effectList.Count; }
 		}
 
 		protected void writeEffectList(ProjectWriter writer)

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("melvimex.Tests")]
-
 namespace melvimex {
 /// <summary>
 /// プリセットアニメーションの設定 (座標は画面を 0..1 とした値、中心は 0.5)
