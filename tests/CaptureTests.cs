@@ -10,7 +10,7 @@ namespace melvimex.Tests
 		private IRenderTarget started;
 		private int starts, stops, frames;
 
-		/// <summary>Engine から作ったグラフで、一覧にあるデバイスを選ぶ</summary>
+		/// <summary>Engine から作ったグラフで、一覧にあるビデオデバイスと録音デバイスのコンボの項目を選ぶ</summary>
 		private CaptureGraph chooseDevices()
 		{
 			CaptureGraph graph = Engine.CreateCaptureGraph();
@@ -18,10 +18,11 @@ namespace melvimex.Tests
 			graph.onStopRendering += g => ++stops;
 			graph.onRendered += target => Interlocked.Increment(ref frames);
 			string video_device = graph.GetConnectedVideoDevicesNameList().Keys[0];
-			string audio_device = graph.GetConnectedAudioDevicesNameList().Keys[0];
-			Assert.False(graph.ChooseDevice("no such camera", audio_device));
+			ParamComboBox devices = (ParamComboBox)graph.findParam(CaptureGraph.DeviceSelectCharCode);
+			devices.ValueNotAnimated = devices.Items.Keys[0];
+			Assert.False(graph.OnChooseDevice("no such camera"));
 			Assert.Equal(0, starts);
-			Assert.True(graph.ChooseDevice(video_device, audio_device));
+			Assert.True(graph.OnChooseDevice(video_device));
 			return graph;
 		}
 

@@ -118,7 +118,7 @@ public unsafe sealed partial class CaptureGraph : CaptureSourceElement
 			captureSource.OnResolutionChangedEvt += new CaptureSourceOnResolutionChanged(OnResolutionChanged);
 			
             // 録音デバイスのリスト
-            audioDeviceList = new System.Collections.Generic.SortedList<string, string>();
+            audioDeviceList = new System.Collections.Generic.SortedList<string, string>(source.GetConnectedAudioDevicesNameList());
             audioDeviceParam = new ParamComboBox(DeviceSelectTextTitle, DeviceSelectCharCode, "", audioDeviceList);
             ParamList.Add(audioDeviceParam);
 

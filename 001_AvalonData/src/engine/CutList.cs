@@ -48,11 +48,13 @@ public class CutList: IDeepCopyable
         ポイントの移動
     */
 	public void moveInPoint(int index, long time) {
+		privateCutList[index<<1] = time;
 	}
     /**
         ポイントの移動
     */
 	public void moveOutPoint(int index, long time) {
+		privateCutList[index<<1|1] = time;
 	}
 
     /**

@@ -284,7 +284,8 @@ namespace MediaPlugins
 			_Resource = res;
 			ThreadPool.QueueUserWorkItem(CreateResourceThreadFunc, res);
 			InstanceResourceState = ResourceState.Creating;
-			_initializeThread();
+			if (!schd.isStrictMode)
+				_initializeThread();
 		}
 
 		// インスタンスリソース解放
