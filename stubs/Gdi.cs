@@ -1,5 +1,6 @@
-// Stand-in for the Windows GDI device context (GetDC, SelectObject as Module1.gh, and Hdc): one screen device
-// context that remembers the object selected into it.
+// Stand-in for the Windows GDI device context (GetDC, SelectObject as Module1.gh, DeleteObject, and Hdc): one screen
+// device context that remembers the object selected into it, and the objects deleted.
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 public unsafe struct Hdc
@@ -10,6 +11,7 @@ public unsafe struct Hdc
 public static unsafe class Module1
 {
 	private static readonly Hdc* screen;
+	private static readonly HashSet<System.IntPtr> deleted = new HashSet<System.IntPtr>();
 
 	static Module1()
 	{
@@ -28,6 +30,14 @@ public static unsafe class Module1
 	{
 		void* old = hdc->selected;
 		hdc->selected = obj;
+		lock (deleted) deleted.Remove((System.IntPtr)obj);
 		return old;
+	}
+
+	/// <summary>DeleteObject: 選ばれていない、まだ削除されていないオブジェクトを削除する</summary>
+	public static bool DeleteObject(void* obj)
+	{
+		if (obj == null || obj == screen->selected) return false;
+		lock (deleted) return deleted.Add((System.IntPtr)obj);
 	}
 }

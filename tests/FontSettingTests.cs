@@ -21,11 +21,14 @@ namespace melvimex.Tests
 				Assert.True(setting.Begin());
 				Assert.True(setting.IsValid());
 				Assert.True(Selected != before);
+				void* hfont = Selected;
 				Assert.Equal(font.GetHeight(), setting.GetHeight('A'));
 				Assert.Equal(12f, setting.GetSize());
 
 				Assert.True(setting.End());
 				Assert.True(Selected == before);
+				// End が選んでいたフォントを削除している
+				Assert.False(Module1.DeleteObject(hfont));
 			}
 		}
 

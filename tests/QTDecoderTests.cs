@@ -95,6 +95,20 @@ namespace melvimex.Tests
 		}
 
 		[Fact]
+		public void DisposingACopyMadeWhileLoadingLeavesTheOriginalLoading()
+		{
+			QTDecoder decoder = new QTDecoder();
+			decoder.fileUri = this.makeClip();
+			decoder.initMediaInfo(false);
+			DrawSchedule schd = at(0.25, true);
+			decoder.ControlInstanceResource(schd, new AudioSetting());
+			((QTDecoder)decoder.deepCopy()).Dispose();
+			Assert.True(waitReady(decoder, schd));
+			Assert.Equal(0xFFFF0000u, drawPixel(decoder, schd));
+			decoder.ClearInstanceResource();
+		}
+
+		[Fact]
 		public void FileThatIsNotMediaEndsInTheErrorPath()
 		{
 			string path = Path.Combine(this.dir, "text.mov");

@@ -30,6 +30,7 @@ namespace MediaPlugins
 		protected bool is_begin;
 		protected unsafe Hdc* hdc;
 		protected unsafe void* old_font;
+		protected unsafe void* hfont;
 		protected unsafe sbyte* glyph_bitmap;
 		protected unsafe uint* d3d_bitmap;
 
@@ -90,7 +91,8 @@ namespace MediaPlugins
 		{
 			if (null == font) return false;
 			hdc = Module1.gh(0);
-			old_font = Module1.gh(hdc, font.ToHfont().ToPointer());
+			hfont = font.ToHfont().ToPointer();
+			old_font = Module1.gh(hdc, hfont);
 			is_begin = true;
 			return true;
 		}
@@ -103,6 +105,8 @@ namespace MediaPlugins
 		{
 			if (!is_begin) return false;
 			Module1.gh(hdc, old_font);
+			Module1.DeleteObject(hfont);
+			hfont = null;
 			return true;
 		}
 

@@ -58,6 +58,15 @@ namespace melvimex
 			get { return this.particles; }
 		}
 
+		/// <summary>元の頂点を持たず、粒子は複製した複製を作る</summary>
+		public override object deepCopy()
+		{
+			ParticleEffectElement copy = (ParticleEffectElement)base.deepCopy();
+			copy.rectVertex = null;
+			copy.particles = this.particles.ConvertAll(p => new C_Particle(p.X, p.Y, p.Radius));
+			return copy;
+		}
+
 		/// <summary>派生クラスのリソースに粒子の描画に使うものを作る</summary>
 		protected void createParticleEffectPluginResource(ParticleEffectElementResource res)
 		{

@@ -142,6 +142,11 @@ namespace MediaPlugins
 					if (digInk._StrokeRenderSchedule != null && digInk.SourceElement != null) {
 						newStroke = digInk._DrawStrokeData(digInk._StrokeRenderSchedule);
 					}
+				} catch (ThreadInterruptedException) {
+					break;
+				} catch (Exception e) {
+					Debug.DebugAssert(false);
+					digInk._threadException = e;
 				} finally {
 					digInk.LockEnd();
 				}

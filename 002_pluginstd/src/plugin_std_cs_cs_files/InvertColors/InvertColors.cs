@@ -172,6 +172,8 @@ namespace MediaPlugins {
             // ピクセルシェーダー作成(withInvMask)-------------------
             string withInvMaskShader = @"   ps_1_3                                                          
                                                                                         
+                        def			c0, 1.0, 1.0, 1.0, 1.0                              
+                                                                                        
                         tex         t0                                                  
                         tex         t1                                                  
 						                                       

@@ -59,6 +59,14 @@ namespace MediaPlugins
             return base.isResourceReady(schd);
         }
 
+        // 複製は元の読み込み中のコンテキストを持たない(複製の解放で元の読み込みを取り消さない)
+        public override sealed object deepCopy()
+        {
+            QTDecoder copy = (QTDecoder)base.deepCopy();
+            copy.local_thread_params = null;
+            return copy;
+        }
+
         public override sealed void initMediaInfo(bool force_init)
         {
             if (media_info == null || force_init)
