@@ -15,7 +15,7 @@ namespace melvimex.Tests
 			while (!File.Exists(Path.Combine(root, "melvimex.csproj"))) root = Path.GetDirectoryName(root);
 			string[] names = typeof(Engine).Assembly.GetManifestResourceNames();
 			int resources = 0, shaders = 0;
-			foreach (string file in Directory.GetFiles(Path.Combine(root, "002_pluginstd"), "*.cs", SearchOption.AllDirectories))
+			foreach (string file in Directory.GetFiles(Path.Combine(root, "MediaPlugins"), "*.cs", SearchOption.AllDirectories))
 			{
 				string text = File.ReadAllText(file);
 				foreach (Match m in Regex.Matches(text, "GetManifestResourceStream\\(@?\"([^\"]+)\"\\)"))

@@ -46,7 +46,7 @@ namespace melvimex.Tests
 			string root = System.AppDomain.CurrentDomain.BaseDirectory;
 			while (!File.Exists(Path.Combine(root, "melvimex.csproj"))) root = Path.GetDirectoryName(root);
 			int keys = 0;
-			foreach (string dir in new[] { "001_AvalonData", "002_pluginstd" })
+			foreach (string dir in new[] { "melvimex", "MediaPlugins" })
 			{
 				foreach (string file in Directory.GetFiles(Path.Combine(root, dir), "*.cs", SearchOption.AllDirectories))
 				{
