@@ -90,9 +90,9 @@ namespace MediaPlugins
 		public unsafe bool Begin()
 		{
 			if (null == font) return false;
-			hdc = Module1.gh(0);
+			hdc = Module1.GetDC(0);
 			hfont = font.ToHfont().ToPointer();
-			old_font = Module1.gh(hdc, hfont);
+			old_font = Module1.SelectObject(hdc, hfont);
 			is_begin = true;
 			return true;
 		}
@@ -104,7 +104,7 @@ namespace MediaPlugins
 		public unsafe bool End()
 		{
 			if (!is_begin) return false;
-			Module1.gh(hdc, old_font);
+			Module1.SelectObject(hdc, old_font);
 			Module1.DeleteObject(hfont);
 			hfont = null;
 			return true;

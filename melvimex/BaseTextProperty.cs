@@ -125,12 +125,12 @@ namespace melvimex {
             return newTextProperty;
         }
         // 行間挿入続行のため。
-        public void serializeFlowDocument1(){
+        public void serializeFlowDocument(){
             serializedDocument = FlowDocumentHelper.ConvertXamlWriterFormat(document);
         }
 
         // 行間挿入
-        public void serializeFlowDocument2()
+        public void serializeFlowDocumentBlocks()
         {
             serializedBlocks = FlowDocumentHelper.ConvertXamlWriterFormats(document);
         }

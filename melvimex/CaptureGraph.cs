@@ -65,7 +65,7 @@ public unsafe sealed partial class CaptureGraph : CaptureSourceElement
     /// </summary>
     private void setInstanceResourceCreated() {
         if(!instanceResourceCreated) {
-            ck.awi();
+            CaptureGraphCounter.Increment();
             instanceResourceCreated = true;
         }
     }
@@ -75,7 +75,7 @@ public unsafe sealed partial class CaptureGraph : CaptureSourceElement
     /// </summary>
     private void setInstanceResourceReleased() {
         if(instanceResourceCreated) {
-            ck.awj();
+            CaptureGraphCounter.Decrement();
             instanceResourceCreated = false;
         }
     }
@@ -440,7 +440,7 @@ public unsafe sealed partial class CaptureGraph : CaptureSourceElement
         ClearInstanceResource();
         
         if(instanceResourceCreated) {
-            ck.awj();
+            CaptureGraphCounter.Decrement();
             instanceResourceCreated = false;
         }
     }

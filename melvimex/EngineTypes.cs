@@ -278,7 +278,7 @@ public interface IReferenceCount {
 }
 
 public interface IRenderTarget {
-    unsafe global::cs* D3D9_GetSurface();
+    unsafe global::IDirect3DSurface9* D3D9_GetSurface();
     System.IntPtr D3D9_GetSurfaceIntPtr();
     SystemMemorySurface GetResultSysSurface(SystemMemorySurface cached_surface, ColorFmt format);
     int Width { get; }
@@ -305,7 +305,7 @@ public interface ITransition {
 }
 
 public interface IVertexShader {
-    unsafe global::cu* D3D9_GetVertexShader();
+    unsafe global::IDirect3DVertexShader9* D3D9_GetVertexShader();
 }
 
 public interface I_HasSpriteSeqCom : I_ParticleCommand {
@@ -457,7 +457,7 @@ public enum TemplateViewModeList {
 }
 
 public abstract class Texture : Surface {
-    public abstract unsafe global::ct* D3D9_GetTexture();
+    public abstract unsafe global::IDirect3DTexture9* D3D9_GetTexture();
 }
 
 public enum TextureFiltering {

@@ -1,7 +1,7 @@
 namespace melvimex
 {
 	/// <summary>
-	/// タイムラインのレンダリンググラフ。namespace__.cs のハンドラの型にだけ現れる。
+	/// タイムラインのレンダリンググラフ。EngineTypes.cs のハンドラの型にだけ現れる。
 	/// </summary>
 	public abstract class Graph
 	{
@@ -10,7 +10,7 @@ namespace melvimex
 	/// <summary>
 	/// インスタンスリソースを持っているキャプチャグラフの数
 	/// </summary>
-	public static class ck
+	public static class CaptureGraphCounter
 	{
 		private static int count;
 
@@ -19,12 +19,12 @@ namespace melvimex
 			get { return count; }
 		}
 
-		public static void awi()
+		public static void Increment()
 		{
 			System.Threading.Interlocked.Increment(ref count);
 		}
 
-		public static void awj()
+		public static void Decrement()
 		{
 			System.Threading.Interlocked.Decrement(ref count);
 		}

@@ -230,8 +230,8 @@ namespace melvimex
 					this.textProperty.document = InitializeFlowDocument(textProperty.resolutionWidth, textProperty.resolutionHeight);
 				}
 				Debug.Assert(this.textProperty.document != null);
-					this.textProperty.serializeFlowDocument1();
-					this.textProperty.serializeFlowDocument2();
+					this.textProperty.serializeFlowDocument();
+					this.textProperty.serializeFlowDocumentBlocks();
 				ParamDouble textDispAnimeParam = this.findParam(TextSourceElement.CharCodeTextDispAnime) as ParamDouble;
 					Debug.Assert(textDispAnimeParam != null);
 					double new_Value = (double)FlowDocumentHelper.GetText(this.textProperty.document).Length;
@@ -395,8 +395,8 @@ namespace melvimex
 				}
 			}
 			Debug.Assert(this.textProperty.document != null);
-				this.textProperty.serializeFlowDocument1();
-				this.textProperty.serializeFlowDocument2();
+				this.textProperty.serializeFlowDocument();
+				this.textProperty.serializeFlowDocumentBlocks();
 			#endregion
 
             this.Width = textProperty.width;

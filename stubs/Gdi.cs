@@ -1,4 +1,4 @@
-// Stand-in for the Windows GDI device context (GetDC, SelectObject as Module1.gh, DeleteObject, and Hdc): one screen
+// Stand-in for the Windows GDI device context (Module1.GetDC, SelectObject, DeleteObject, and Hdc): one screen
 // device context that remembers the object selected into it, and the objects deleted.
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -20,13 +20,13 @@ public static unsafe class Module1
 	}
 
 	/// <summary>GetDC: 画面のデバイスコンテキスト</summary>
-	public static Hdc* gh(int hwnd)
+	public static Hdc* GetDC(int hwnd)
 	{
 		return screen;
 	}
 
 	/// <summary>SelectObject: obj を選び、それまで選ばれていたものを返す</summary>
-	public static void* gh(Hdc* hdc, void* obj)
+	public static void* SelectObject(Hdc* hdc, void* obj)
 	{
 		void* old = hdc->selected;
 		hdc->selected = obj;

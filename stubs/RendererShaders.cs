@@ -54,7 +54,7 @@ namespace melvimex
 			this.Source = asm;
 		}
 
-		public unsafe cu* D3D9_GetVertexShader() { return null; }
+		public unsafe IDirect3DVertexShader9* D3D9_GetVertexShader() { return null; }
 
 		public void Dispose()
 		{

@@ -3,11 +3,11 @@
 using System;
 
 /// <summary>IDirect3DSurface9 の代わり (ポインタとしてのみ使う)</summary>
-public struct cs { }
+public struct IDirect3DSurface9 { }
 /// <summary>IDirect3DTexture9 の代わり</summary>
-public struct ct { }
+public struct IDirect3DTexture9 { }
 /// <summary>IDirect3DVertexShader9 の代わり</summary>
-public struct cu { }
+public struct IDirect3DVertexShader9 { }
 
 namespace melvimex
 {
@@ -53,8 +53,8 @@ namespace melvimex
 			this.actualHeight = actualHeight;
 		}
 
-		public override unsafe ct* D3D9_GetTexture() { return null; }
-		public unsafe cs* D3D9_GetSurface() { return null; }
+		public override unsafe IDirect3DTexture9* D3D9_GetTexture() { return null; }
+		public unsafe IDirect3DSurface9* D3D9_GetSurface() { return null; }
 		public IntPtr D3D9_GetSurfaceIntPtr() { return IntPtr.Zero; }
 
 		/// <summary>画素の写しをシステムメモリ面で返す (同じ大きさの cached_surface は使い回す)</summary>
@@ -76,7 +76,7 @@ namespace melvimex
 			this.init(width, height, format);
 		}
 
-		public override unsafe ct* D3D9_GetTexture() { return null; }
+		public override unsafe IDirect3DTexture9* D3D9_GetTexture() { return null; }
 
 		/// <summary>pitch バイトずつ height 行の BGRA 画素を写す</summary>
 		public unsafe void Transfer(void* pixels, int pitch, int height)
@@ -100,7 +100,7 @@ namespace melvimex
 			this.init(width, height, format);
 		}
 
-		public override unsafe ct* D3D9_GetTexture() { return null; }
+		public override unsafe IDirect3DTexture9* D3D9_GetTexture() { return null; }
 	}
 
 	/// <summary>システムメモリ上の面</summary>

@@ -101,22 +101,22 @@ namespace melvimex.Tests
 		[Fact]
 		public void ResolutionChangeRestartsRenderingAndShutdownStopsItOnce()
 		{
-			int held = ck.Count;
+			int held = CaptureGraphCounter.Count;
 			CaptureGraph graph = chooseDevices();
-			Assert.Equal(held + 1, ck.Count);
+			Assert.Equal(held + 1, CaptureGraphCounter.Count);
 			IRenderTarget first = started;
 
 			graph.OnResolutionChanged(graph.Width, graph.Height);
 			Assert.Equal(1, stops);
 			Assert.Equal(2, starts);
 			Assert.NotSame(first, started);
-			Assert.Equal(held + 1, ck.Count);
+			Assert.Equal(held + 1, CaptureGraphCounter.Count);
 
 			graph.Play();
 			Assert.True(waitFor(() => frames >= 1));
 			graph.ShutDownInterfaceToDevices();
 			Assert.Equal(2, stops);
-			Assert.Equal(held, ck.Count);
+			Assert.Equal(held, CaptureGraphCounter.Count);
 			lock (SoundDevice.buffers) Assert.False(SoundDevice.buffers.ContainsKey(graph));
 			graph.Dispose();
 		}
@@ -124,13 +124,13 @@ namespace melvimex.Tests
 		[Fact]
 		public void LeavingThePlayTimeReleasesTheResourcesOnce()
 		{
-			int held = ck.Count;
+			int held = CaptureGraphCounter.Count;
 			using (CaptureGraph graph = chooseDevices())
 			{
 				graph.setInOutPoint(0, 1000);
 				graph.ControlInstanceResource(new DrawSchedule { renderTime = 1000 }, new AudioSetting());
 				Assert.Equal(1, stops);
-				Assert.Equal(held, ck.Count);
+				Assert.Equal(held, CaptureGraphCounter.Count);
 				Assert.Equal(ResourceState.None, graph.InstanceResourceState);
 			}
 			Assert.Equal(1, stops);

@@ -6,7 +6,7 @@ namespace melvimex.Tests
 	public class FontSettingTests
 	{
 		// 画面の DC に選ばれているオブジェクト
-		private static unsafe void* Selected { get { return Module1.gh(0)->selected; } }
+		private static unsafe void* Selected { get { return Module1.GetDC(0)->selected; } }
 
 		[Fact]
 		public unsafe void BeginSelectsTheFontAndEndPutsTheOldOneBack()
