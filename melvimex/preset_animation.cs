@@ -1,5 +1,5 @@
 internal class MoveTransitionLoader {
-    private melvimex.ITransition cachedTransition = (melvimex.ITransition) null;
+    private melvimex.ITransition cachedTransition = null;
 
     internal System.Func<melvimex.ITransition> GetLoader() {
         return new System.Func<melvimex.ITransition>(this.Load);
@@ -12,9 +12,9 @@ internal class MoveTransitionLoader {
             ret = backup;
         }
         else {
-            melvimex.ITransition anonymous = ((MoveTransitionSource) this).CreateTransition();
-            cachedTransition = anonymous;
-            ret = anonymous;
+            melvimex.ITransition transition = ((MoveTransitionSource) this).CreateTransition();
+            cachedTransition = transition;
+            ret = transition;
         }
 
         return ret;
@@ -22,35 +22,35 @@ internal class MoveTransitionLoader {
 }
 
 internal class MoveTransitionSource : MoveTransitionLoader {
-    private float transitionArgument;
+    private float direction;
 
-    internal MoveTransitionSource(float argument) {
-        transitionArgument = argument;
+    internal MoveTransitionSource(float direction) {
+        this.direction = direction;
     }
 
     public melvimex.ITransition CreateTransition() {
-        return new mv(transitionArgument);
+        return new MoveTransition(direction);
     }
 }
 
 internal class DefaultTransitionLoader {
-    private melvimex.ITransition cachedTransition = (melvimex.ITransition) null;
+    private melvimex.ITransition cachedTransition = null;
 
     internal System.Func<melvimex.ITransition> GetLoader() {
         return new System.Func<melvimex.ITransition>(this.Load);
     }
 
     private melvimex.ITransition Load() {
-        mr anonymous;
+        DefaultTransition transition;
         melvimex.ITransition backup = cachedTransition;
         melvimex.ITransition ret;
         if (backup != null) {
             ret = backup;
         }
         else {
-            anonymous = new mr();
-            cachedTransition = anonymous;
-            ret = anonymous;
+            transition = new DefaultTransition();
+            cachedTransition = transition;
+            ret = transition;
         }
 
         return ret;
@@ -59,7 +59,7 @@ internal class DefaultTransitionLoader {
 
 internal class DefaultTransitionSource : DefaultTransitionLoader {
     public melvimex.ITransition CreateTransition() {
-        return new mr();
+        return new DefaultTransition();
     }
 }
 
@@ -69,124 +69,113 @@ internal sealed class KenBurnsAnimation : melvimex.IPresetAnimation {
 
     public melvimex.Matrix44 transform(melvimex.IPresetAnimation.Parameter param,
                                    melvimex.PresetAnimationConfiguration config) {
-        melvimex.Vector2 offset;
-        float g_start_pos;
-        melvimex.Vector2 scale;
-        float g_old_scale;
-        melvimex.Matrix44 ret;
-        float goal_center_y;
-        float goal_center_x;
-        melvimex.Vector2 center;
-        center = (melvimex.Vector2) null;
-        scale = (melvimex.Vector2) null;
-        offset = (melvimex.Vector2) null;
-        g_old_scale = calcKenBurnsInterpolationValue(param.progress,
-                                                     param.sec,
-                                                     config.kenBurnsInterpolation);
-        double g_otherward = 1d - (double) g_old_scale;
-        g_start_pos = (float) (1d /
-                               ((double) g_old_scale / (double) config.kenBurnsScaleEnd
-                                + (double) g_otherward / (double) config.kenBurnsScaleStart));
-        goal_center_x =
-            (float) ((double) config.kenBurnsCenterEndX * (double) g_old_scale
-                     + (double) config.kenBurnsCenterStartX * (double) g_otherward);
-        goal_center_y =
-            (float) ((double) config.kenBurnsCenterEndY * (double) g_old_scale
-                     + (double) config.kenBurnsCenterStartY * (double) g_otherward);
+        float g_scale;
+        float g_ratio;
+        float center_y;
+        float center_x;
+        g_ratio = calcKenBurnsInterpolationValue(param.progress,
+                                                 param.sec,
+                                                 config.kenBurnsInterpolation);
+        double g_rest = 1d - g_ratio;
+        g_scale = (float) (1d /
+                           ((double) g_ratio / config.kenBurnsScaleEnd
+                            + g_rest / config.kenBurnsScaleStart));
+        center_x =
+            (float) ((double) config.kenBurnsCenterEndX * g_ratio
+                     + config.kenBurnsCenterStartX * g_rest);
+        center_y =
+            (float) ((double) config.kenBurnsCenterEndY * g_ratio
+                     + config.kenBurnsCenterStartY * g_rest);
         melvimex.Matrix44 matrix44 =
             new melvimex.Matrix44();
-        melvimex.Vector2 vector2 =
-            new melvimex.Vector2(goal_center_x, goal_center_y);
-        bool obj0IsNonNull = false;
+        melvimex.Vector2 center =
+            new melvimex.Vector2(center_x, center_y);
+        bool centerDone = false;
         try {
-            center = vector2;
-            melvimex.Vector2 s2 = new melvimex.Vector2(g_start_pos, g_start_pos);
-            bool s2IsNonNull = false;
+            melvimex.Vector2 scale = new melvimex.Vector2(g_scale, g_scale);
+            bool scaleDone = false;
             try {
-                scale = s2;
-                melvimex.Vector2 d2 =
-                    new melvimex.Vector2((float) (0.5d - (double) goal_center_x),
-                                     (float) (0.5d - (double) goal_center_y));
-                bool d2IsNonNull = false;
+                melvimex.Vector2 offset =
+                    new melvimex.Vector2((float) (0.5d - center_x),
+                                     (float) (0.5d - center_y));
+                bool offsetDone = false;
                 try {
-                    offset = d2;
-                    matrix44.SetTransform2D(center, scale, (float) 0f, offset);
-                    d2IsNonNull = true;
+                    matrix44.SetTransform2D(center, scale, 0f, offset);
+                    offsetDone = true;
                 }
                 finally {
-                    if (!(d2IsNonNull)) {
-                        d2.Dispose();
+                    if (!(offsetDone)) {
+                        offset.Dispose();
                     }
                 }
 
-                d2.Dispose();
-                s2IsNonNull = true;
+                offset.Dispose();
+                scaleDone = true;
             }
             finally {
-                if (!(s2IsNonNull)) {
-                    s2.Dispose();
+                if (!(scaleDone)) {
+                    scale.Dispose();
                 }
             }
 
-            s2.Dispose();
-            obj0IsNonNull = true;
+            scale.Dispose();
+            centerDone = true;
         }
         finally {
-            if (!(obj0IsNonNull)) {
-                vector2.Dispose();
+            if (!(centerDone)) {
+                center.Dispose();
             }
         }
 
-        vector2.Dispose();
-        ret = matrix44;
-        return ret;
+        center.Dispose();
+        return matrix44;
     }
 
-    private static float calcKenBurnsInterpolationValue(float x, float total_sec, melvimex.KenBurnsInterpolation type) {
-        switch (type - melvimex.KenBurnsInterpolation.FastSlow) {
-            case 0:
-                float mono = System.Math.Min(1f, calcKenBurnsInterpolationValue(x, total_sec, 0.5f));
-                if ((double) x <= (double) mono) {
-                    if (0d == (double) mono) {
+    private static float calcKenBurnsInterpolationValue(float x, float sec, melvimex.KenBurnsInterpolation type) {
+        switch (type) {
+            case melvimex.KenBurnsInterpolation.FastSlow:
+                float fast_span = System.Math.Min(1f, calcKenBurnsInterpolationValue(x, sec, 0.5f));
+                if (x <= fast_span) {
+                    if (0d == fast_span) {
                         return 0f;
                     }
-                    return (float) ((double) x * 0.800000011920929 / (double) mono);
+                    return (float) (x * 0.800000011920929 / fast_span);
                 }
                 else {
                     return
-                        (float) (((double) x - (double) mono) * 0.19999998807907104 /
-                                 (1d - (double) mono) + 0.800000011920929);
+                        (float) (((double) x - fast_span) * 0.19999998807907104 /
+                                 (1d - fast_span) + 0.800000011920929);
                 }
-            case 1:
-                float mono2 = System.Math.Min(1f, calcKenBurnsInterpolationValue(x, total_sec, 0.5f));
-                double num = 1d - (double) mono2;
-                if ((double) x < num) {
-                    return (float) ((double) x * 0.19999998807907104 / num);
+            case melvimex.KenBurnsInterpolation.SlowFast:
+                float fast_span2 = System.Math.Min(1f, calcKenBurnsInterpolationValue(x, sec, 0.5f));
+                double slow_span = 1d - fast_span2;
+                if (x < slow_span) {
+                    return (float) (x * 0.19999998807907104 / slow_span);
                 }
                 else {
                     return
-                        (float) (((double) x - num) * 0.800000011920929 / (double) mono2 +
+                        (float) ((x - slow_span) * 0.800000011920929 / fast_span2 +
                                  0.19999998807907104);
                 }
-            case 2:
-                return (float) ((double) x * 2d - (double) x * (double) x);
-            case 3: return (float) ((double) x * (double) x);
+            case melvimex.KenBurnsInterpolation.EaseOut:
+                return (float) (x * 2d - (double) x * x);
+            case melvimex.KenBurnsInterpolation.EaseIn: return (float) ((double) x * x);
             default:
                 return x;
         }
     }
 
-    private static float calcKenBurnsInterpolationValue(float x, float total_sec, float level) {
-        if (0d == (double) x) {
+    private static float calcKenBurnsInterpolationValue(float x, float sec, float level) {
+        if (0d == x) {
             return 0f;
         }
 
-        float y = (float) ((double) total_sec / (double) x);
-        if (0d == (double) y) {
+        float total_sec = (float) ((double) sec / x);
+        if (0d == total_sec) {
             return 0f;
         }
 
-        return (float) ((double) level / (double) y);
+        return (float) ((double) level / total_sec);
     }
 }
 
@@ -195,7 +184,7 @@ internal class KenBurnsAnimationLoader {
 
     private float secondArgument;
 
-    private melvimex.IPresetAnimation cachedAnimation = (melvimex.IPresetAnimation) null;
+    private melvimex.IPresetAnimation cachedAnimation = null;
 
     internal KenBurnsAnimationLoader() {
     }
@@ -205,16 +194,16 @@ internal class KenBurnsAnimationLoader {
     }
 
     private melvimex.IPresetAnimation Load() {
-        KenBurnsAnimation obj0;
+        KenBurnsAnimation animation;
         melvimex.IPresetAnimation backup = cachedAnimation;
         melvimex.IPresetAnimation ret;
         if (backup != null) {
             ret = backup;
         }
         else {
-            obj0 = new KenBurnsAnimation();
-            cachedAnimation = obj0;
-            ret = obj0;
+            animation = new KenBurnsAnimation();
+            cachedAnimation = animation;
+            ret = animation;
         }
 
         return ret;
@@ -239,23 +228,21 @@ internal sealed class MoveAnimation : melvimex.IPresetAnimation {
 
     public melvimex.Matrix44 transform(melvimex.IPresetAnimation.Parameter param,
                                    melvimex.PresetAnimationConfiguration config) {
-        melvimex.Matrix44 m2;
-        melvimex.Matrix44 ret;
+        melvimex.Matrix44 matrix;
         float g_offset_pos_x;
         float g_offset_pos_y;
         g_offset_pos_x =
-            (float) ((double) dirX * (double) param.sec * config.moveSpeed +
+            (float) ((double) dirX * param.sec * config.moveSpeed +
                      posCenterX);
         g_offset_pos_y =
-            (float) ((double) dirY * (double) param.sec * config.moveSpeed +
+            (float) ((double) dirY * param.sec * config.moveSpeed +
                      posCenterY);
-        m2 = new melvimex.Matrix44();
-        m2.SetTransform2D((melvimex.Vector2) null,
-                          (melvimex.Vector2) null,
-                          (float) 0f,
-                          new melvimex.Vector2(g_offset_pos_x, g_offset_pos_y));
-        ret = m2;
-        return ret;
+        matrix = new melvimex.Matrix44();
+        matrix.SetTransform2D(null,
+                              null,
+                              0f,
+                              new melvimex.Vector2(g_offset_pos_x, g_offset_pos_y));
+        return matrix;
     }
 }
 
@@ -268,7 +255,7 @@ internal class MoveAnimationLoader {
 
     private float dirY;
 
-    private melvimex.IPresetAnimation cachedAnimation = (melvimex.IPresetAnimation) null;
+    private melvimex.IPresetAnimation cachedAnimation = null;
 
     internal MoveAnimationLoader(float centerX, float centerY, float directionX, float directionY) {
         posCenterX = centerX;
@@ -282,16 +269,16 @@ internal class MoveAnimationLoader {
     }
 
     private melvimex.IPresetAnimation Load() {
-        MoveAnimation anonymous;
+        MoveAnimation animation;
         melvimex.IPresetAnimation backup = cachedAnimation;
         melvimex.IPresetAnimation ret;
         if (backup != null) {
             ret = backup;
         }
         else {
-            anonymous = new MoveAnimation(posCenterX, posCenterY, dirX, dirY);
-            cachedAnimation = anonymous;
-            ret = anonymous;
+            animation = new MoveAnimation(posCenterX, posCenterY, dirX, dirY);
+            cachedAnimation = animation;
+            ret = animation;
         }
 
         return ret;

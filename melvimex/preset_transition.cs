@@ -4,7 +4,7 @@ using melvimex;
 /// <summary>
 /// 既定のトランジション: input を progress の不透明度で target に重ねる
 /// </summary>
-internal sealed class mr : ITransition {
+internal sealed class DefaultTransition : ITransition {
     private readonly PixelShader fadeShader = new PixelShader("ps.1.1\ntex t0\nmul r0, t0, c0\n");
 
     public void apply(CycleTarget target, CycleTarget input, ITransition.Parameter param) {
@@ -38,10 +38,10 @@ internal sealed class mr : ITransition {
 /// 移動トランジション: input を角度 direction (ラジアン、y は下向き) の向きへ動かして入れる。
 /// progress 0 で画面 1 つ分手前、1 で元の位置 (座標は画面を 0..1 とした値)
 /// </summary>
-internal sealed class mv : ITransition {
+internal sealed class MoveTransition : ITransition {
     private readonly float direction;
 
-    internal mv(float direction) {
+    internal MoveTransition(float direction) {
         this.direction = direction;
     }
 
@@ -50,6 +50,6 @@ internal sealed class mv : ITransition {
         Matrix44 move = new Matrix44();
         move.SetTransform2D(null, null, 0f, new Vector2(-rest * (float) System.Math.Cos(direction),
                                                         -rest * (float) System.Math.Sin(direction)));
-        mr.draw(target, input, param, param.transform == null ? move : param.transform * move, null, null);
+        DefaultTransition.draw(target, input, param, param.transform == null ? move : param.transform * move, null, null);
     }
 }
