@@ -10,7 +10,7 @@ namespace melvimex
 	{
 		public static unsafe void* alloc(uint size)
 		{
-			return Marshal.AllocHGlobal(new IntPtr((long)size)).ToPointer();
+			return Marshal.AllocHGlobal(new IntPtr(size)).ToPointer();
 		}
 
 		public static unsafe void free(void* p)

@@ -151,8 +151,7 @@ public unsafe sealed partial class CaptureGraph : CaptureSourceElement
                     captureSource.OnResolutionChangedEvt -= new CaptureSourceOnResolutionChanged(OnResolutionChanged);
                     CaptureSourceElement source = captureSource;
                     if(source!=null) {
-                        System.IDisposable disposable=(System.IDisposable)source;
-                        disposable.Dispose();
+                        source.Dispose();
                         captureSource = null;
                     }
                 }
@@ -181,10 +180,10 @@ public unsafe sealed partial class CaptureGraph : CaptureSourceElement
     /// <summary>
     ///    描画開始イベントを発行する
     /// </summary>
-    protected void raise_onStartRendering(CaptureGraph sender, bool firstFlag, IRenderTarget target, bool secondFlag) {
+    protected void raise_onStartRendering(CaptureGraph sender, bool has_visual, IRenderTarget target, bool has_audio) {
         CaptureGraphStartRenderingHandler handler = startRenderingHandler;
         if(handler != null) {
-            handler.Invoke(sender, firstFlag, target, secondFlag);
+            handler.Invoke(sender, has_visual, target, has_audio);
         }
     }
 
@@ -281,27 +280,22 @@ public unsafe sealed partial class CaptureGraph : CaptureSourceElement
         try {
             enterLock();
             if(frameTexture!=null){
-                System.IDisposable textureDisposable=(System.IDisposable)frameTexture;
-                textureDisposable.Dispose();
+                frameTexture.Dispose();
                 frameTexture=null;
             }
             if(frameVertex!=null){
-                System.IDisposable vertexDisposable=(System.IDisposable)frameVertex;
-                vertexDisposable.Dispose();
+                frameVertex.Dispose();
                 frameVertex=null;
             }
             if(renderTarget!=null){
-                IRenderTarget target;
-                target=renderTarget;
-                System.IDisposable targetDisposable=target as System.IDisposable;
+                System.IDisposable targetDisposable=renderTarget as System.IDisposable;
                 if(targetDisposable!=null) {
                     targetDisposable.Dispose();
                 }
                 renderTarget=null;
             }
             if(audioPacket!=null){
-                System.IDisposable packetDisposable=(System.IDisposable)audioPacket;
-                packetDisposable.Dispose();
+                audioPacket.Dispose();
                 audioPacket=null;
             }
         }finally {
@@ -571,9 +565,9 @@ public unsafe sealed partial class CaptureGraph : CaptureSourceElement
         try {
             enterLock();
 
-            ValueType ret=mediaInfo=captureSource.getMediaInfo();
+            mediaInfo=captureSource.getMediaInfo();
     
-            Debug.DebugAssert(ret!=null);
+            Debug.DebugAssert(mediaInfo!=null);
     
             OnCreateInstanceResource(null, audioSetting);
 

@@ -57,7 +57,7 @@ public enum CaptureDeviceMode {
     PlaySlowestReverse = 13,
 }
 
-public delegate void CaptureGraphErrorHandler(CaptureGraph CaptureGraph, System.Exception exception);
+public delegate void CaptureGraphErrorHandler(CaptureGraph captureGraph, System.Exception exception);
 
 public delegate void CaptureGraphRenderedHandler(IRenderTarget output_surface);
 

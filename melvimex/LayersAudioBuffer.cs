@@ -164,8 +164,7 @@ namespace melvimex
                     }
                     catch (Exception e)
                     {
-						uint size_temp = (uint)data_sc * 4;
-						throw new OutOfMemoryException("audio alloc : 1 : " + size_temp.ToString(), e);
+						throw new OutOfMemoryException("audio alloc : 1 : " + ((uint)data_sc * 4).ToString(), e);
                     }
                 }
                 this.readBuffer(source_temp, data_sc);
@@ -190,8 +189,7 @@ namespace melvimex
 				}
 				catch (Exception e)
 				{
-					uint size_temp = (uint)this.bufferMaxDataCount * 4;
-					throw new OutOfMemoryException("audio alloc : 2 : " + size_temp.ToString(), e);
+					throw new OutOfMemoryException("audio alloc : 2 : " + ((uint)this.bufferMaxDataCount * 4).ToString(), e);
 				}
 			}
 
@@ -386,8 +384,7 @@ namespace melvimex
             get
             {
                 AudioPacket packet = this.audioPacket;
-                long result = this.baseSoundedTime - (long)(this.soundedDataCount / (double)packet.numChannels / packet.samplesPerSec * -1.0E+9);
-                return result;
+                return this.baseSoundedTime - (long)(this.soundedDataCount / (double)packet.numChannels / packet.samplesPerSec * -1.0E+9);
             }
         }
         /// <summary>
@@ -398,8 +395,7 @@ namespace melvimex
             get
             {
                 AudioPacket packet = this.audioPacket;
-                long result = this.baseSoundedTime - (long)(this.cumulativeDataCount / (double)packet.numChannels / packet.samplesPerSec * -1.0E+9);
-                return result;
+                return this.baseSoundedTime - (long)(this.cumulativeDataCount / (double)packet.numChannels / packet.samplesPerSec * -1.0E+9);
             }
         }
         private long cumulativeDataCount
@@ -451,8 +447,7 @@ namespace melvimex
 							}
 							catch (Exception e)
 							{
-								uint size_temp = (uint)this.bufferMaxDataCount * 4;
-								throw new OutOfMemoryException("audio alloc : " + size_temp.ToString(), e);
+								throw new OutOfMemoryException("audio alloc : " + ((uint)this.bufferMaxDataCount * 4).ToString(), e);
 							}
 						}
 					}
@@ -492,8 +487,7 @@ namespace melvimex
             }
             catch (Exception e)
             {
-				uint size_temp = (uint)get_dataCount * 4;
-				throw new OutOfMemoryException("audio alloc : " + size_temp.ToString(), e);
+				throw new OutOfMemoryException("audio alloc : " + ((uint)get_dataCount * 4).ToString(), e);
             }
             this.readBuffer(newPacket.samples, get_dataCount);
             return newPacket;
@@ -508,8 +502,7 @@ namespace melvimex
             get
             {
                 AudioPacket packet = this.audioPacket;
-                long result = (long)(packet.sampleCount * packet.numChannels / (double)(packet.numChannels * packet.samplesPerSec) * 1.0E+9);
-                return result;
+                return (long)(packet.sampleCount * packet.numChannels / (double)(packet.numChannels * packet.samplesPerSec) * 1.0E+9);
             }
         }
     }
