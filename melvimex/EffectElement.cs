@@ -59,7 +59,7 @@ namespace melvimex {
 		/// InstanceResourceState が ResourceState.None なら false を返す。
 		/// それ以外の場合は OnDraw を呼び出し、その結果を返す。
 		/// </summary>
-		/// <param name="poutput">出力先</param>
+		/// <param name="output">出力先</param>
 		/// <param name="info"></param>
 		/// <returns>描画したか</returns>
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -93,8 +93,7 @@ namespace melvimex {
 
 		public override void ControlInstanceResource(DrawSchedule schd, AudioSetting setting)
 		{
-			int charFlags = (srcElem != null) ? 1 : 0;
-			Debug.Assert(charFlags != 0);
+			Debug.Assert(this.srcElem != null);
 
 			if (this.srcElem.isPlayTime(schd)) {
 				if (ResourceState.None == this.InstanceResourceState) {
@@ -122,9 +121,9 @@ namespace melvimex {
 			writer.endNode();
 		}
 
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)]bool a)
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)]bool disposing)
 		{
-			if (a) {
+			if (disposing) {
 				try { } finally { base.Dispose(true); }
 			} else {
 				try { } finally { base.Dispose(false); }

@@ -29,22 +29,14 @@ namespace melvimex
             get { return this.privateProxyFileUri; }
             set { this.privateProxyFileUri = value; }
         }
-        private Boolean ali = false;
+        private Boolean interlacedOutput = false;
         public virtual Boolean isInterlacedOutput {
             [return : MarshalAs(UnmanagedType.U1)]
                 get {
-                if (ali) {
-                    return true;
-                } else {
-                    return false;
-                }
+                return this.interlacedOutput;
             } [param : MarshalAs(UnmanagedType.U1)]
                 set {
-                if (value) {
-                    ali = true;
-                } else {
-                    ali = false;
-                }
+                this.interlacedOutput = value;
             }
         }
 

@@ -61,9 +61,9 @@ namespace melvimex {
 			get { return (this.previewWidth == this.Width && this.previewHeight == this.Height); }
 		}
 
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)]bool a)
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)]bool disposing)
 		{
-			if (a) {
+			if (disposing) {
 				try { } finally { base.Dispose(true); }
 			} else {
 				try { } finally { base.Dispose(false); }

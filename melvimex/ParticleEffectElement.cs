@@ -22,7 +22,7 @@ namespace melvimex
 	}
 
 	/// <summary>
-	/// 力場。IForceFieldCommand が処理する対象 (力場を持つ要素はまだない)
+	/// 力場。IForceFieldCommand が処理する対象
 	/// </summary>
 	public sealed class C_ForceField
 	{

@@ -292,19 +292,19 @@ namespace melvimex
             }
 
             // エフェクト情報をパラメータから更新
-			ParamDouble TextDispAnime = findParam(TextSourceElement.CharCodeTextDispAnime) as ParamDouble;
-			if (TextDispAnime != null)
+			ParamDouble textDispAnimeParam = findParam(TextSourceElement.CharCodeTextDispAnime) as ParamDouble;
+			if (textDispAnimeParam != null)
 			{
-				property.textDispCount = (int)TextDispAnime.GetValue(time);
+				property.textDispCount = (int)textDispAnimeParam.GetValue(time);
 			}
 			else
 			{
 				property.textDispCount = TextDispAnimeMaxValue;
 			}
-            ParamDouble ScrollSpeed = findParam(CharCodeScrollSpeed) as ParamDouble;
-            if (ScrollSpeed != null)
+            ParamDouble scrollSpeedParam = findParam(CharCodeScrollSpeed) as ParamDouble;
+            if (scrollSpeedParam != null)
             {
-                property.scrollSpeedRate = ScrollSpeed.GetValue(time) / ScrollSpeedDefaultValue;
+                property.scrollSpeedRate = scrollSpeedParam.GetValue(time) / ScrollSpeedDefaultValue;
             }
             else
             {
@@ -363,10 +363,8 @@ namespace melvimex
 		#endregion
 		public void initialize(int width, int height, [MarshalAs(UnmanagedType.U1)] bool is_staffRoll)
 		{
-			double resolution_width = (double)width;
-			double resolution_height = (double)height;
-			this.textProperty.resolutionWidth = resolution_width;
-			this.textProperty.resolutionHeight = resolution_height;
+			this.textProperty.resolutionWidth = width;
+			this.textProperty.resolutionHeight = height;
 			this.textProperty.isStaffRollMode = is_staffRoll;
 			this.textProperty.document = InitializeFlowDocument(this.textProperty.resolutionWidth, this.textProperty.resolutionHeight);
 
