@@ -158,7 +158,7 @@ namespace MediaPlugins
 		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 		public virtual bool op_Equality(FontSetting f_)
 		{
-			return (null != font && font.Equals(f_.font)) ? true : false;
+			return null != font && font.Equals(f_.font);
 		}
 
 

@@ -12,47 +12,47 @@ namespace MediaPlugins
         // スレッド: StartTime の位置でプレーヤーを開き、頂点とテクスチャを作る
         private void local_thread_entry(object param)
         {
-            DecodeContext pp = (DecodeContext)param;
+            DecodeContext context = (DecodeContext)param;
             try
             {
-                pp.Player = new QTPlayer(fileUri, pp.StartTime);
-                MediaInfo info = pp.Player.Info;
-                pp.MediaInfo = info;
-                pp.Vertex = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1, info.width, info.height);
-                pp.Texture = new DynamicTexture(info.width, info.height, ColorFmt.A8R8G8B8);
+                context.Player = new QTPlayer(fileUri, context.StartTime);
+                MediaInfo info = context.Player.Info;
+                context.MediaInfo = info;
+                context.Vertex = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1, info.width, info.height);
+                context.Texture = new DynamicTexture(info.width, info.height, ColorFmt.A8R8G8B8);
             }
             catch (Exception e)
             {
-                pp.Error = e;
-                pp.Failed = true;
+                context.Error = e;
+                context.Failed = true;
             }
-            if (pp.CancelRequested || pp.Failed)
+            if (context.CancelRequested || context.Failed)
             {
-                if (pp.Player != null) { pp.Player.Dispose(); pp.Player = null; }
-                if (pp.Vertex != null) { pp.Vertex.Dispose(); pp.Vertex = null; }
-                if (pp.Texture != null) { pp.Texture.Dispose(); pp.Texture = null; }
+                if (context.Player != null) { context.Player.Dispose(); context.Player = null; }
+                if (context.Vertex != null) { context.Vertex.Dispose(); context.Vertex = null; }
+                if (context.Texture != null) { context.Texture.Dispose(); context.Texture = null; }
             }
-            Volatile.Write(ref pp.IsActive, false);
+            Volatile.Write(ref context.IsActive, false);
         }
 
         // スレッドが終わっていれば結果を受け取り、Creating から Created (失敗なら None) に遷移する
         public override sealed bool isResourceReady(DrawSchedule schd)
         {
-            DecodeContext pp = local_thread_params;
-            if (this.InstanceResourceState == ResourceState.Creating && !Volatile.Read(ref pp.IsActive))
+            DecodeContext context = local_thread_params;
+            if (this.InstanceResourceState == ResourceState.Creating && !Volatile.Read(ref context.IsActive))
             {
-                this.Error = pp.Error;
+                this.Error = context.Error;
                 local_thread_params = null;
-                if (pp.Failed)
+                if (context.Failed)
                 {
                     this.InstanceResourceState = ResourceState.None;
                 }
                 else
                 {
-                    player = pp.Player;
-                    vertex_ = pp.Vertex;
-                    dynamic_texture_ = pp.Texture;
-                    media_info = pp.MediaInfo;
+                    player = context.Player;
+                    vertex_ = context.Vertex;
+                    dynamic_texture_ = context.Texture;
+                    media_info = context.MediaInfo;
                     this.InstanceResourceState = ResourceState.Created;
                 }
             }

@@ -72,28 +72,27 @@ namespace MediaPlugins
 
         private void dtor()
         {
-            var ttt = DateTime.Now;
-            Console.WriteLine("Finalize : QuickTime Decoder " + ttt);
+            Console.WriteLine("Finalize : QuickTime Decoder " + DateTime.Now);
             this.OnClearInstanceResource();
         }
 
         public override sealed List<string> CreateExtList()
         {
-            List<string> itnKindNameList = new List<string>();
+            List<string> extList = new List<string>();
 
-            itnKindNameList.Add("mov");
-            itnKindNameList.Add("3g2");
-            itnKindNameList.Add("3gp");
-            itnKindNameList.Add("dv");
-            itnKindNameList.Add("flc");
-            itnKindNameList.Add("m4v");
-            itnKindNameList.Add("pct");
-            itnKindNameList.Add("m4a");
-            itnKindNameList.Add("aac");
-            itnKindNameList.Add("aif");
-            itnKindNameList.Add("aiff");
+            extList.Add("mov");
+            extList.Add("3g2");
+            extList.Add("3gp");
+            extList.Add("dv");
+            extList.Add("flc");
+            extList.Add("m4v");
+            extList.Add("pct");
+            extList.Add("m4a");
+            extList.Add("aac");
+            extList.Add("aif");
+            extList.Add("aiff");
 
-            return itnKindNameList;
+            return extList;
         }
         public override sealed PluginResource CreatePluginResource()
         {
@@ -130,10 +129,9 @@ namespace MediaPlugins
             DrawArg arg = new DrawArg();
             arg.Vertex = vertex_;
             arg.RenderingTarget = output;
-            arg.Texture0 = (melvimex.Texture)dynamic_texture_;
+            arg.Texture0 = dynamic_texture_;
             {
-                var view = (melvimex.Surface)dynamic_texture_;
-                if (view.Width != output.Width || arg.Texture0.Height != output.Height)
+                if (dynamic_texture_.Width != output.Width || arg.Texture0.Height != output.Height)
                 {
                     arg.TextureFilter = TextureFiltering.Linear;
                 }
@@ -146,22 +144,21 @@ namespace MediaPlugins
 
         public override sealed void OnCreateInstanceResource(DrawSchedule schd, AudioSetting setting)
         {
-            WaitCallback th_param = local_thread_entry;
-            DecodeContext pp = new DecodeContext();
-            local_thread_params = pp;
+            DecodeContext context = new DecodeContext();
+            local_thread_params = context;
 
-            pp.MediaInfo = media_info;
-            pp.IsActive = true;
-            pp.StartTime = getPlayStartTime(schd);
-            pp.IsReady = true;
+            context.MediaInfo = media_info;
+            context.IsActive = true;
+            context.StartTime = getPlayStartTime(schd);
+            context.IsReady = true;
             // スレッド起動
-            ThreadPool.QueueUserWorkItem(th_param, local_thread_params);
+            ThreadPool.QueueUserWorkItem(local_thread_entry, local_thread_params);
             this.InstanceResourceState = ResourceState.Creating;
         }
         public override sealed void OnClearInstanceResource()
         {
             Debug.Print("QTDecoder clear! " + fileUri);
-            // Unloaded に遷移する
+            // None に遷移する
             releaseLoading();
             local_thread_params = null;
         }
@@ -186,7 +183,7 @@ namespace MediaPlugins
                 {
                     if (hasVisual)
                     {
-                        return (player.canGetGrabData && player.isUpdate) ? true : false;
+                        return player.canGetGrabData && player.isUpdate;
                     }
                     else if (hasAudio)
                     {
@@ -231,11 +228,11 @@ namespace MediaPlugins
             else if (info.isStrictMode)
             {
                 // 音声が終了しているが、クロック時刻的にはまだ
-                long playing_clock_clock = player.VideoRenderedTime - player.AudioRenderedTime;
-                if (player.AudioDuration <= player.AudioRenderedTime && 0 < playing_clock_clock)
+                long silent_duration = player.VideoRenderedTime - player.AudioRenderedTime;
+                if (player.AudioDuration <= player.AudioRenderedTime && 0 < silent_duration)
                 {
                     // システムクロックの基準で再生を続けられるように、無音の AudioPacket を流す
-                    return player.outputSilentPacket(playing_clock_clock);
+                    return player.outputSilentPacket(silent_duration);
                 }
             }
             return null;

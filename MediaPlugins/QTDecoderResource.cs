@@ -13,9 +13,9 @@ namespace MediaPlugins
         {
         }
 
-        protected void Dispose(bool s)
+        protected void Dispose(bool disposing)
         {
-            if(s)
+            if(disposing)
             {
                 dtor();
             }
