@@ -144,7 +144,7 @@ namespace MediaPlugins
 		/// <param name="setting">オーディオ設定</param>
 		public sealed override void OnCreateInstanceResource(DrawSchedule schd, AudioSetting setting)
 		{
-			vertex = Drawing.CreateRectVertex(1, SourceElement.Width, SourceElement.Height);
+			vertex = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1, SourceElement.Width, SourceElement.Height);
 			base.OnCreateInstanceResource(schd, setting);
 			InstanceResourceState = ResourceState.Created;
 		}

@@ -93,8 +93,6 @@ namespace MediaPlugins
 		/// <returns>描画に成功したらtrueを返す</returns>
 		public sealed override bool OnDraw(Texture input, TargetTexture output, DrawSchedule info)
 		{
-			const bool is_preview = true;
-
 			var paramOpacity = (ParamDouble)findParam("Opacity");
 			var Opacity      = 1.0 - paramOpacity.GetValue(info.renderTime);
 
@@ -114,7 +112,7 @@ namespace MediaPlugins
 			if (info.isRootElement && !info.isStrictMode)
 			{
 				num = (float)(Opacity * 0.7 + 0.3);
-				if (((ParamCheckBox)findParam("InvertMask")).GetValue(info.renderTime) == is_preview)
+				if (((ParamCheckBox)findParam("InvertMask")).GetValue(info.renderTime))
 				{
 					drawArg.PixelShader = resource.invColor2AlphaPreview;
 				}
@@ -126,7 +124,7 @@ namespace MediaPlugins
 			else
 			{
 				num = (float)Opacity;
-				if (((ParamCheckBox)findParam("InvertMask")).GetValue(info.renderTime) == is_preview)
+				if (((ParamCheckBox)findParam("InvertMask")).GetValue(info.renderTime))
 				{
 					drawArg.PixelShader = resource.invColor2Alpha;
 				}
@@ -155,14 +153,10 @@ namespace MediaPlugins
 		public sealed override PluginResource CreatePluginResource()
 		{
 			ClippingEffectResource result = new ClippingEffectResource();
-			string ps = "   ps_1_4                                          \n                                                                        \n                        texld       r0,  t0                                  \n                        texld       r1,  t1                                  \n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tadd\t\t\tr1, r1, c0\t\t\t\t\t\t\t\n\t\t\t\t\t\tmul\t\t\tr0, r0, r1.r\t\t\t\t\t\t\n                    ";
-			result.color2Alpha = new PixelShader(ps);
-			string str = "   ps_1_4                                          \n                                                                        \n                        texld       r0,  t0                                  \n                        texld       r1,  t1                                  \n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tadd\t\t\tr1, r1, c0\t\t\t\t\t\t\t\n\t\t\t\t\t\tmul\t\t\tr0, r0, 1-r1.r\t\t\t\t\t\t\n                    ";
-			result.invColor2Alpha = new PixelShader(str);
-			string str2 = "   ps_1_4                                          \n                                                                        \n                        texld       r0,  t0                                  \n                        texld       r1,  t1                                  \n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tmul\t\t\tr2, r0, c0\t\t\t\t\t\t\t\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tlrp\t\t\tr0, r1.r, r0, r2\t\t\t\t\t\n                    ";
-			result.color2AlphaPreview = new PixelShader(str2);
-			string str3 = "   ps_1_4                                          \n                                                                        \n                        def\t\t\tc1, 0.3, 0.3, 0.3, 1.0              \n                                                                        \n                        texld       r0,  t0                                  \n                        texld       r1,  t1                                  \n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tmul\t\t\tr2, r0, c0\t\t\t\t\t\t\t\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tlrp\t\t\tr0, 1-r1.r, r0, r2\t\t\t\t\t\n                    ";
-			result.invColor2AlphaPreview = new PixelShader(str3);
+			result.color2Alpha = new PixelShader("   ps_1_4                                          \n                                                                        \n                        texld       r0,  t0                                  \n                        texld       r1,  t1                                  \n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tadd\t\t\tr1, r1, c0\t\t\t\t\t\t\t\n\t\t\t\t\t\tmul\t\t\tr0, r0, r1.r\t\t\t\t\t\t\n                    ");
+			result.invColor2Alpha = new PixelShader("   ps_1_4                                          \n                                                                        \n                        texld       r0,  t0                                  \n                        texld       r1,  t1                                  \n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tadd\t\t\tr1, r1, c0\t\t\t\t\t\t\t\n\t\t\t\t\t\tmul\t\t\tr0, r0, 1-r1.r\t\t\t\t\t\t\n                    ");
+			result.color2AlphaPreview = new PixelShader("   ps_1_4                                          \n                                                                        \n                        texld       r0,  t0                                  \n                        texld       r1,  t1                                  \n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tmul\t\t\tr2, r0, c0\t\t\t\t\t\t\t\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tlrp\t\t\tr0, r1.r, r0, r2\t\t\t\t\t\n                    ");
+			result.invColor2AlphaPreview = new PixelShader("   ps_1_4                                          \n                                                                        \n                        def\t\t\tc1, 0.3, 0.3, 0.3, 1.0              \n                                                                        \n                        texld       r0,  t0                                  \n                        texld       r1,  t1                                  \n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tmul\t\t\tr2, r0, c0\t\t\t\t\t\t\t\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tlrp\t\t\tr0, 1-r1.r, r0, r2\t\t\t\t\t\n                    ");
 			createParticleEffectPluginResource(result);
 
 			return result;

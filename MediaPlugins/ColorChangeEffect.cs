@@ -95,10 +95,10 @@ namespace MediaPlugins
 		{
 			DrawArg drawArg = new DrawArg();
 
-			var paramUID = (ParamDouble)ParamList[0];
-			var paramDOP = (ParamDouble)ParamList[1];
-			var	hue      = (float) paramUID.GetValue(info.renderTime);
-			var sat      = (float) paramDOP.GetValue(info.renderTime);
+			var paramHue = (ParamDouble)ParamList[0];
+			var paramSaturation = (ParamDouble)ParamList[1];
+			var hue      = (float) paramHue.GetValue(info.renderTime);
+			var sat      = (float) paramSaturation.GetValue(info.renderTime);
 
 			resource.ColorShader.SetFloat("hue", hue);
 			resource.ColorShader.SetFloat("saturation", sat);
@@ -147,7 +147,7 @@ namespace MediaPlugins
 		/// <param name="setting">オーディオ設定</param>
 		public sealed override void OnCreateInstanceResource(DrawSchedule schd, AudioSetting setting)
 		{
-			vertex = Drawing.CreateRectVertex(1, SourceElement.Width, SourceElement.Height);
+			vertex = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1, SourceElement.Width, SourceElement.Height);
 			base.OnCreateInstanceResource(schd, setting);
 			InstanceResourceState = ResourceState.Created;
 		}

@@ -319,10 +319,9 @@ namespace MediaPlugins
 				InstanceResourceState = ResourceState.Created;
 
 				// 生成されたリソースを受け取る
-				var r = _Resource;
-				_rectVertex = r.RectVertex;
-				_flippedRectVertex = r.FlippedRectVertex;
-				_frameTexture = r.Texture;
+				_rectVertex = res.RectVertex;
+				_flippedRectVertex = res.FlippedRectVertex;
+				_frameTexture = res.Texture;
 				_Resource = null;
 			}
 
@@ -380,9 +379,9 @@ namespace MediaPlugins
 				}
 				return obj;
 			}
-			catch (System.Exception r)
+			catch (System.Exception e)
 			{
-				Debug.Log("Error accessing resources!" + r.Message);
+				Debug.Log("Error accessing resources!" + e.Message);
 				Debug.DebugAssert(false);
 				throw;
 			}
@@ -488,7 +487,7 @@ namespace MediaPlugins
 			DigitalInkPropertySetting.readStrokeCollection( ParamList, digitalInkProperty, firstTime, schd.renderTime, SourceElement);
 
 			// 前フレームとストロークが変わっていない時は描画しない
-			return firstTime ? true : digitalInkProperty.obtainedStrokeCollectionIsUpdated;
+			return firstTime || digitalInkProperty.obtainedStrokeCollectionIsUpdated;
 		}
 #endregion
 
@@ -581,8 +580,8 @@ namespace MediaPlugins
 			NativeMethods.Assign(_frameTextureBuf, (uint)bufSize, (sbyte)0);
 			var zbuf = _frameTextureBuf;
 			// バッファの先頭と末尾
-			int first = *(int*)((byte*)zbuf + 12);
-			int last = *(int*)((byte*)zbuf + 16);
+			int first = zbuf->first;
+			int last = zbuf->last;
 			if((uint)(last - first) == 0u)
 				NativeMethods.ThrowOutOfRange();
 			var bitmapBuf = new IntPtr(first);

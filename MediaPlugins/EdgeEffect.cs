@@ -41,15 +41,15 @@ namespace MediaPlugins
 				this.Info.GroupName = MessageTable.get("textMenuEffect");
 
 				// 強さの設定
-				var val1 = new ParamDouble(MessageTable.get("textEffectIntensity"), "Intensity", 1, 0, 0.5);
-				val1.AnimationIsEnable = true;
-				val1.isPercentValue = true;
-				ParamList.Add( val1 );
+				var intensityParam = new ParamDouble(MessageTable.get("textEffectIntensity"), "Intensity", 1, 0, 0.5);
+				intensityParam.AnimationIsEnable = true;
+				intensityParam.isPercentValue = true;
+				ParamList.Add( intensityParam );
 
 				// thickness の幅
-				var val2 = new ParamDouble(MessageTable.get("textEdgeEffectThickness"), "Thickness",  30, 1, 4.0);
-				val2.AnimationIsEnable = true;
-				ParamList.Add(val2);
+				var thicknessParam = new ParamDouble(MessageTable.get("textEdgeEffectThickness"), "Thickness",  30, 1, 4.0);
+				thicknessParam.AnimationIsEnable = true;
+				ParamList.Add(thicknessParam);
 
 				initialize();
 			}
@@ -110,10 +110,10 @@ namespace MediaPlugins
 		// 状態の保存
 		public sealed override object deepCopy()
 		{
-			EdgeEffect eedg = new EdgeEffect();
-			eedg.SetPluginResource(_Resource);
-			eedg.ParamList = this.paramDeepCopy();
-			return eedg;
+			EdgeEffect newEffect = new EdgeEffect();
+			newEffect.SetPluginResource(_Resource);
+			newEffect.ParamList = this.paramDeepCopy();
+			return newEffect;
 		}
 
 		// エフェクトを描画
@@ -123,7 +123,7 @@ namespace MediaPlugins
 		// 返り値は true が描画結果あり false が描画なしを意味するわ
 		public sealed override bool OnDraw(Texture input, TargetTexture output, DrawSchedule info)
 		{
-			float val = (float)((ParamDouble)(ParamList[1])).GetValue(info.renderTime);
+			float thickness = (float)((ParamDouble)(ParamList[1])).GetValue(info.renderTime);
 			float intensity = (float)((ParamDouble)(ParamList[0])).GetValue(info.renderTime);
 
 			// 強さが0なら描画しないわ
@@ -137,10 +137,10 @@ namespace MediaPlugins
 			var y = SourceElement.Height;
 
 			offset.Add(new Vector4(0.0f,				0.0f,				0.0f, 0.0f));
-			offset.Add(new Vector4((float)(-val / x), 0.0f,				0.0f, 0.0f));
-			offset.Add(new Vector4(0.0f,				(float)(-val / y), 0.0f, 0.0f));
-			offset.Add(new Vector4((float)(val / x), 0.0f,				0.0f, 0.0f));
-			offset.Add(new Vector4(0.0f,				(float)(val / y), 0.0f, 0.0f));
+			offset.Add(new Vector4(-thickness / x, 0.0f,				0.0f, 0.0f));
+			offset.Add(new Vector4(0.0f,				-thickness / y, 0.0f, 0.0f));
+			offset.Add(new Vector4(thickness / x, 0.0f,				0.0f, 0.0f));
+			offset.Add(new Vector4(0.0f,				thickness / y, 0.0f, 0.0f));
 
 			var arg = new DrawArg
 			{

@@ -169,14 +169,14 @@ namespace MediaPlugins
 		}
 
 		// モザイク効果
-		bool _effect_blind_ave(Texture source, TargetTexture dest, DrawSchedule info, double cnt)
+		bool _effect_blind_mosaic(Texture source, TargetTexture dest, DrawSchedule info, double size)
 		{
-			if (cnt <= 1) return false;
+			if (size <= 1) return false;
 
 			// 縮小テクスチャに描画
 			TargetTexture atr;
-			int atrw = (int)((double)dest.Width / cnt);
-			int atrh = (int)((double)dest.Height / cnt);
+			int atrw = (int)((double)dest.Width / size);
+			int atrh = (int)((double)dest.Height / size);
 			if (atrw < 1) atrw = 1;
 			if (atrh < 1) atrh = 1;
 			{
@@ -213,7 +213,7 @@ namespace MediaPlugins
 				arg.Texture2 = atr;
 
 				ParamCheckBox param = this.findParam(CustomParticleEffectElement.MaskCheckBoxCharCode) as ParamCheckBox;
-				if (param != null && param.GetValue(info.renderTime) == true)
+				if (param != null && param.GetValue(info.renderTime))
 					arg.PixelShader = Engine.resource.invColorMask;
 				else
 					arg.PixelShader = Engine.resource.colorMask;
@@ -389,8 +389,8 @@ namespace MediaPlugins
 			if (selector == null)
 				return false;
 
-			int i;
-			double outlineAve;
+			int blurCount;
+			double mosaicSize;
 			string effectKind = selector.GetValue(info.renderTime);
 
 			// ブラー効果範囲パラメータ
@@ -413,33 +413,30 @@ namespace MediaPlugins
 				// ぶれ効果
 				// 線ぼかし減衰量を計算して
 				// チェック
-				double bvv = (imax - imin) * blurRange;
-				i = (int)(imin + bvv);
+				blurCount = (int)(imin + (imax - imin) * blurRange);
 			}
 			else
 			{
 				// 初期化
-				i = 0;
+				blurCount = 0;
 			}
 
 			if (effectKind.CompareTo(l_effect_blind_mosaic) == 0)
 			{
 				// モザイクの際
 				// 線ぼかし減衰量を計算して
-				double outlinevv = (mosaicMax - mosaicMin) * blurRange;
-
 				// チェック
-				outlineAve = mosaicMin + outlinevv;
+				mosaicSize = mosaicMin + (mosaicMax - mosaicMin) * blurRange;
 			}
 			else
 			{
 				// 初期化
-				outlineAve = 0;
+				mosaicSize = 0;
 			}
 
 			// ぼかし距離が0以上かつ
 			// モザイク帯が1以上か
-			if (0 < i && 1.0f < outlineAve)
+			if (0 < blurCount && 1.0f < mosaicSize)
 			{
 				// ぼかし処理をかけるためにRenderTarget作成
 				// outを1つ使う
@@ -452,23 +449,23 @@ namespace MediaPlugins
 				);
 
 				// ブラー効果をmiddleに描く
-				_effect_blind_ave(input, middleMan_render, info, i);
+				_effect_blind_ave(input, middleMan_render, info, blurCount);
 
 				// 効果を元絵に合成
-				return _effect_blind_ave(middleMan_render, output, info, outlineAve);
+				return _effect_blind_mosaic(middleMan_render, output, info, mosaicSize);
 			}
 			// モザイクだけなら
-			if (1.0f < outlineAve)
+			if (1.0f < mosaicSize)
 			{
 				//モザイク効果のみ
-				return _effect_blind_ave(input, output, info, outlineAve);
+				return _effect_blind_mosaic(input, output, info, mosaicSize);
 			}
 
 			// 線ぼかしだけなら
-			if (0 < i)
+			if (0 < blurCount)
 			{
 				// ぼかしのみ
-				return _effect_blind_ave(input, output, info, i);
+				return _effect_blind_ave(input, output, info, blurCount);
 			}
 
 			// どれでもない
@@ -524,14 +521,14 @@ namespace MediaPlugins
 				this.SourceElement.Height,
 				false
 				);
-			this.vertex4_band_l = Drawing.CreateRectVertex(1,
+			this.vertex4_band_l = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1,
 				this.SourceElement.Width,
 				this.SourceElement.Height,
 				false
 				);
-			this.vertex4_512x256 = Drawing.CreateRectVertex(1, 512, 256);
+			this.vertex4_512x256 = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1, 512, 256);
 			this.vertex4_shift = Drawing.CreateRectVertex(
-				1,
+				VertexTypes.XYZ | VertexTypes.Tex1,
 				this.SourceElement.Width,
 				this.SourceElement.Height,
 				true
@@ -708,8 +705,6 @@ namespace MediaPlugins
 		/// <returns>エフェクト処理が無効ならfalse。</returns>
 		public sealed override bool OnDraw(Texture input, TargetTexture output, DrawSchedule info)
 		{
-			bool ret = true;
-
 			// ベースのブラー効果量
 			int blurLevel = 0; 
 
@@ -812,7 +807,7 @@ namespace MediaPlugins
 					arg.Texture0 = tempback;
 					arg.Texture1 = input;
 					arg.Texture2 = cycletarget.GetRefTexture();
-					if (((ParamBase<bool>)this.findParam("InvertMask")).GetValue(info.renderTime) == true)
+					if (((ParamBase<bool>)this.findParam("InvertMask")).GetValue(info.renderTime))
 						arg.PixelShader = Engine.resource.invColorMask;
 					else
 						arg.PixelShader = Engine.resource.colorMask;
@@ -832,7 +827,7 @@ namespace MediaPlugins
 				Drawing.Draw(arg);
 			}
 			cycletarget.Dispose();
-			return ret;
+			return true;
 		}
 
 		/// <summary>
@@ -883,12 +878,12 @@ namespace MediaPlugins
 				false
 				);
 			this.vertex4_getref = Drawing.CreateRectVertex(
-				1,
+				VertexTypes.XYZ | VertexTypes.Tex1,
 				this.SourceElement.Width,
 				this.SourceElement.Height,
 				false
 				);
-			this.vertex4_512x256 = Drawing.CreateRectVertex(1, 512, 256);
+			this.vertex4_512x256 = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1, 512, 256);
 
 			this.InstanceResourceState = ResourceState.Created;
 			base.OnCreateInstanceResource(schd, setting);

@@ -184,7 +184,7 @@ namespace MediaPlugins{
             if(isEffectPenSwitch) { // 黒丸チェックボックスチェック時描画
                 // 描画先作成
                 TargetTexture blackTarget = new TargetTexture(output.Width, output.Height,
-                        output.actualWidth, output.actualHeight, default(ColorFmt));
+                        output.actualWidth, output.actualHeight, ColorFmt.A8R8G8B8);
                 // 白マットを黒マットに描画
                 procAndRender(null, blackTarget, info,
                         DrawArg.DestColorOp.Add);
@@ -340,9 +340,9 @@ namespace MediaPlugins{
         public sealed override void OnCreateInstanceResource(DrawSchedule schd, AudioSetting setting)
         {
             vQuadReverseBlur = Drawing.CreateRectVertex(2, base.SourceElement.Width, base.SourceElement.Height, false);
-            vQuadReverse = Drawing.CreateRectVertex(1, base.SourceElement.Width, base.SourceElement.Height, true);
-            vQuadReverseExtract = Drawing.CreateRectVertex(1, base.SourceElement.Width, base.SourceElement.Height, false);
-            vQuad = Drawing.CreateRectVertex(1, 256, 256);
+            vQuadReverse = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1, base.SourceElement.Width, base.SourceElement.Height, true);
+            vQuadReverseExtract = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1, base.SourceElement.Width, base.SourceElement.Height, false);
+            vQuad = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1, 256, 256);
 
             InstanceResourceState = ResourceState.Created;
 

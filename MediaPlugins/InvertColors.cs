@@ -106,7 +106,7 @@ namespace MediaPlugins {
             bool isInvertMask = (findParam("InvertMask") as ParamCheckBox).ValueNotAnimated;
             if (isEffectPenSwitch) { // 黒丸チェックボックスチェック時描画
                 // 描画先作成
-                TargetTexture blackTexture = new TargetTexture(output.Width, output.Height, output.actualWidth, output.actualHeight, default(ColorFmt));
+                TargetTexture blackTexture = new TargetTexture(output.Width, output.Height, output.actualWidth, output.actualHeight, ColorFmt.A8R8G8B8);
                 // render()で白マスクに描画
                 procAndRender(null, blackTexture, info, DrawArg.DestColorOp.Add);
                 // マスクを渡しての描画
@@ -206,7 +206,7 @@ namespace MediaPlugins {
         /// </summary>
         public sealed override void OnCreateInstanceResource(DrawSchedule schd, AudioSetting setting)
         {
-            vQuad = Drawing.CreateRectVertex(1,
+            vQuad = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1,
                 base.SourceElement.Width, base.SourceElement.Height, true);
             vQuadReverse = Drawing.CreateRectVertex(2,
                 base.SourceElement.Width, base.SourceElement.Height, true);

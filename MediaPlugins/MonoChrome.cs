@@ -42,12 +42,12 @@ namespace MediaPlugins{
             Intensity.isPercentValue = true;
             this.ParamList.Add(Intensity);
             
-            ParamCheckBox dc3user = new ParamCheckBox(
+            ParamCheckBox SepiaColor = new ParamCheckBox(
                                 MessageTable.get("textSepiaColor"),
 								"SepiaColor",
 								false,
 								"");
-            this.ParamList.Add(dc3user);
+            this.ParamList.Add(SepiaColor);
 
 			//初期化--------------------------
 			this.initialize();
@@ -276,7 +276,7 @@ namespace MediaPlugins{
 		{
 			//Instance化
 			this.vMonoChromeTexCrd = Drawing.CreateRectVertex(
-				1,
+				VertexTypes.XYZ | VertexTypes.Tex1,
 				this.SourceElement.Width,
 				this.SourceElement.Height,
 				true

@@ -73,19 +73,18 @@ namespace MediaPlugins{
             DrawSchedule info
             )
 		{
-			bool InvertMask = true;
 			TargetTexture smallScreen;
 
 			//パラメータ補正値取得-------------------
-			double dTempM = ((ParamDouble)this.ParamList[0]).GetValue(info.renderTime);
-			if(dTempM <= 1)
+			double dTileSize = ((ParamDouble)this.ParamList[0]).GetValue(info.renderTime);
+			if(dTileSize <= 1)
 				return false;
 
 			int v_small_w,v_small_h;
 
 			//縮小後の解像度
-			v_small_w = (int)((double)output.Width / dTempM);
-			v_small_h = (int)((double)output.Height / dTempM);
+			v_small_w = (int)(output.Width / dTileSize);
+			v_small_h = (int)(output.Height / dTileSize);
 			if (v_small_w < 1)
 			{
 				v_small_w = 1;
@@ -135,7 +134,7 @@ namespace MediaPlugins{
 				masmsk.Texture0 = Zero_pipe_Image; //マスク
 				masmsk.Texture1 = input; //処理前
 				masmsk.Texture2 = smallScreen; //処理後
-                if (((ParamCheckBox)this.findParam("InvertMask")).GetValue(info.renderTime) == InvertMask)
+                if (((ParamCheckBox)this.findParam("InvertMask")).GetValue(info.renderTime))
                 {
                     masmsk.PixelShader = Engine.resource.invColorMask;
                 }
@@ -203,14 +202,14 @@ namespace MediaPlugins{
                 );
 
 			this.vMosaicKousitu2 = Drawing.CreateRectVertex(
-				1,
+				VertexTypes.XYZ | VertexTypes.Tex1,
 				this.SourceElement.Width,
 				this.SourceElement.Height,
 				false //倒立しない
                 );
 
 			this.vMosaicKousitu3 = Drawing.CreateRectVertex(
-				1,
+				VertexTypes.XYZ | VertexTypes.Tex1,
                 this.SourceElement.Width,
                 this.SourceElement.Height,
 				true //倒立
