@@ -2,18 +2,6 @@ using System;
 using System.Threading;
 using melvimex;
 
-// ロック状態を表す文字列
-internal struct StringDefaults
-{
-	public static string DefaultText = EmptyText.EmptyValue;
-	public static string NullText = null;
-
-	public struct EmptyText
-	{
-		public static readonly string EmptyValue = "";
-	}
-}
-
 // 生成時にロックし、Dispose でロックを解放する
 internal class TimedLock : IDisposable
 {
@@ -36,9 +24,9 @@ internal class TimedLock : IDisposable
 	{
 		string text;
 		if (_isLocked)
-			text = StringDefaults.DefaultText;
+			text = string.Empty;
 		else
-			text = StringDefaults.NullText;
+			text = null;
 		return text;
 	}
 
