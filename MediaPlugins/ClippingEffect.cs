@@ -108,10 +108,10 @@ namespace MediaPlugins
 			drawArg.Texture0 = input;
 			drawArg.Texture1 = tex;
 
-			float num;
+			float outsideLevel;
 			if (info.isRootElement && !info.isStrictMode)
 			{
-				num = (float)(Opacity * 0.7 + 0.3);
+				outsideLevel = (float)(Opacity * 0.7 + 0.3);
 				if (((ParamCheckBox)findParam("InvertMask")).GetValue(info.renderTime))
 				{
 					drawArg.PixelShader = resource.invColor2AlphaPreview;
@@ -123,7 +123,7 @@ namespace MediaPlugins
 			}
 			else
 			{
-				num = (float)Opacity;
+				outsideLevel = (float)Opacity;
 				if (((ParamCheckBox)findParam("InvertMask")).GetValue(info.renderTime))
 				{
 					drawArg.PixelShader = resource.invColor2Alpha;
@@ -136,7 +136,7 @@ namespace MediaPlugins
 
 			List<Vector4> list = new List<Vector4>();
 			drawArg.PixelShaderConstant = list;
-			list.Add(new Vector4(num, num, num, 1.0f));
+			list.Add(new Vector4(outsideLevel, outsideLevel, outsideLevel, 1.0f));
 
 			Drawing.Draw(drawArg);
 

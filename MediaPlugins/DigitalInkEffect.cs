@@ -113,13 +113,13 @@ namespace MediaPlugins
 		// リソースを生成するスレッド用関数をデリゲートで実装
 		private static void CreateResourceThreadFunc(Object state)
 		{
-			var val = (PendingResources)state;
+			var res = (PendingResources)state;
 			try {
-				val.RectVertex = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1, val.Width, val.Height, false);
-				val.FlippedRectVertex = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1, val.Width, val.Height, true);
-				val.Texture = new DynamicTexture(val.Width, val.Height, ColorFmt.A8R8G8B8);
-				val.IsCreated = true;
-				val.HasFailed = false;
+				res.RectVertex = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1, res.Width, res.Height, false);
+				res.FlippedRectVertex = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1, res.Width, res.Height, true);
+				res.Texture = new DynamicTexture(res.Width, res.Height, ColorFmt.A8R8G8B8);
+				res.IsCreated = true;
+				res.HasFailed = false;
 			} catch (Exception e) {
 				Debug.Print("CreateResourceThreadFunc Error\n"+e.Message);
 				Debug.Assert(false);

@@ -19,7 +19,7 @@ public static class PresetAnimationCodes {
     public static string MoveBottom {
         get { return "move_Bottom"; }
     }
-};
+}
 
 public struct AudioSetting {
     public int samplesPerSec;

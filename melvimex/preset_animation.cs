@@ -283,4 +283,4 @@ internal class MoveAnimationLoader {
 
         return ret;
     }
-};
+}
