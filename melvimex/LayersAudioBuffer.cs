@@ -174,6 +174,7 @@ namespace melvimex
 			if (this.bufferSamples != null)
 			{
 				MyAllocHandle.free(this.bufferSamples);
+				this.bufferSamples = null;
 			}
 
 			this.bufferMaxDataCount	= this.extendBufferCount * this.oneBlockBufferDataCount;
@@ -189,6 +190,10 @@ namespace melvimex
 				}
 				catch (Exception e)
 				{
+					if (source_temp != null)
+					{
+						MyAllocHandle.free(source_temp);
+					}
 					throw new OutOfMemoryException("audio alloc : 2 : " + ((uint)this.bufferMaxDataCount * 4).ToString(), e);
 				}
 			}

@@ -238,10 +238,12 @@ internal sealed class MoveAnimation : melvimex.IPresetAnimation {
             (float) ((double) dirY * param.sec * config.moveSpeed +
                      posCenterY);
         matrix = new melvimex.Matrix44();
-        matrix.SetTransform2D(null,
-                              null,
-                              0f,
-                              new melvimex.Vector2(g_offset_pos_x, g_offset_pos_y));
+        using (melvimex.Vector2 offset = new melvimex.Vector2(g_offset_pos_x, g_offset_pos_y)) {
+            matrix.SetTransform2D(null,
+                                  null,
+                                  0f,
+                                  offset);
+        }
         return matrix;
     }
 }

@@ -48,8 +48,9 @@ internal sealed class MoveTransition : ITransition {
     public void apply(CycleTarget target, CycleTarget input, ITransition.Parameter param) {
         float rest = 1f - param.progress;
         Matrix44 move = new Matrix44();
-        move.SetTransform2D(null, null, 0f, new Vector2(-rest * (float) System.Math.Cos(direction),
-                                                        -rest * (float) System.Math.Sin(direction)));
+        using (Vector2 offset = new Vector2(-rest * (float) System.Math.Cos(direction), -rest * (float) System.Math.Sin(direction))) {
+            move.SetTransform2D(null, null, 0f, offset);
+        }
         DefaultTransition.draw(target, input, param, param.transform == null ? move : param.transform * move, null, null);
     }
 }
