@@ -208,7 +208,9 @@ namespace MediaPlugins
 			try
 			{
 				Assembly      myAssembly  = Assembly.GetExecutingAssembly();
-				FrameworkElement root     = (FrameworkElement)XamlReader.Load(new System.IO.StreamReader(myAssembly.GetManifestResourceStream("Clipping.xaml"), System.Text.Encoding.UTF8).BaseStream);
+				FrameworkElement root;
+				using (System.IO.StreamReader reader = new System.IO.StreamReader(myAssembly.GetManifestResourceStream("Clipping.xaml"), System.Text.Encoding.UTF8))
+					root = (FrameworkElement)XamlReader.Load(reader.BaseStream);
 				Image image               = (Image)root.FindName("image");
 
 				if (image != null)

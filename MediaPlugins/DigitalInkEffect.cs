@@ -123,7 +123,21 @@ namespace MediaPlugins
 			} catch (Exception e) {
 				Debug.Print("CreateResourceThreadFunc Error\n"+e.Message);
 				Debug.Assert(false);
+				res.Error = e;
 			}
+			// 生成中に解放されていたら作ったものを捨てる
+			lock (res) {
+				if (res.IsCanceled)
+					releasePendingResources(res);
+			}
+		}
+
+		// 生成中のリソースで作られたものを解放する
+		private static void releasePendingResources(PendingResources res)
+		{
+			if (res.RectVertex != null) { res.RectVertex.Dispose(); res.RectVertex = null; }
+			if (res.FlippedRectVertex != null) { res.FlippedRectVertex.Dispose(); res.FlippedRectVertex = null; }
+			if (res.Texture != null) { res.Texture.Dispose(); res.Texture = null; }
 		}
 
 		// ラインレンダリングスレッド用関数をデリゲートで実装
@@ -196,6 +210,8 @@ namespace MediaPlugins
 			public bool HasFailed;
 			public bool IsCreated;
 			public bool IsReleased;
+			// 生成に失敗した理由
+			public Exception Error;
 			// タブレットの描画情報
 			public DigitalInkProperty InkProperty;
 		}
@@ -311,6 +327,9 @@ namespace MediaPlugins
 				Debug.Assert(_Resource != null);
 
 				var res = _Resource;
+				// 生成に失敗した理由は呼び出し側のスレッドに投げる
+				if (res.Error != null)
+					throw res.Error;
 				// まだ生成が終わっていない
 				if (res.HasFailed)
 					return false;
@@ -368,8 +387,9 @@ namespace MediaPlugins
 				Assembly myAssembly = Assembly.GetExecutingAssembly();		// このアセンブリのAssemblyオブジェクト取得
 
 				// リソースの取得
-				var iconResource = new StreamReader(myAssembly.GetManifestResourceStream("DigitalInk.xaml"), System.Text.Encoding.UTF8);
-				FrameworkElement obj = (FrameworkElement)XamlReader.Load(iconResource.BaseStream);
+				FrameworkElement obj;
+				using (var iconResource = new StreamReader(myAssembly.GetManifestResourceStream("DigitalInk.xaml"), System.Text.Encoding.UTF8))
+					obj = (FrameworkElement)XamlReader.Load(iconResource.BaseStream);
 				// アイコンのイメージをセットする
 				icon = (System.Windows.Controls.Image)obj.FindName("image");
 				if (icon != null)
@@ -395,6 +415,18 @@ namespace MediaPlugins
 			{
 				// スレッドが動いていたら終わらせる
 				ThreadStop();
+			}
+
+			// 生成中のリソースは、生成スレッドが終わっていればここで、終わっていなければスレッドが解放する
+			var pending = _Resource;
+			if (pending != null)
+			{
+				lock (pending)
+				{
+					pending.IsCanceled = true;
+					releasePendingResources(pending);
+				}
+				_Resource = null;
 			}
 
 			// 初期化が終わった状態の時に解放
@@ -540,13 +572,16 @@ namespace MediaPlugins
 			LockStart();
 			try {
 				if (_frameTexture.Width != w || _frameTexture.Height != h) {
+					_frameTexture.Dispose();
 					_frameTexture = new DynamicTexture(w, h, ColorFmt.A8R8G8B8);
 					int vertexHeight = (int)height;
 					int vertexWidth = (int)width;
 
 					// 上から
+					_rectVertex.Dispose();
 					_rectVertex = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1, vertexWidth, vertexHeight, false);
 					// 下から
+					_flippedRectVertex.Dispose();
 					_flippedRectVertex = Drawing.CreateRectVertex(VertexTypes.XYZ | VertexTypes.Tex1, vertexWidth, vertexHeight, true);
 				}
 			} finally {

@@ -261,8 +261,9 @@ namespace MediaPlugins
 				Assembly myAssembly = Assembly.GetExecutingAssembly();		// このアセンブリのAssemblyオブジェクト取得
 
 				// リソースの取得
-				var iconResource = new StreamReader( myAssembly.GetManifestResourceStream("Edge.xaml"), System.Text.Encoding.UTF8);
-				FrameworkElement obj = (FrameworkElement)XamlReader.Load( iconResource.BaseStream );
+				FrameworkElement obj;
+				using (var iconResource = new StreamReader( myAssembly.GetManifestResourceStream("Edge.xaml"), System.Text.Encoding.UTF8))
+					obj = (FrameworkElement)XamlReader.Load( iconResource.BaseStream );
 
 				System.Windows.Controls.Image icon = (System.Windows.Controls.Image)obj.FindName("image");
 				if (icon != null)

@@ -557,8 +557,10 @@ namespace MediaPlugins
 			try
 			{
 				Assembly myAssembly = Assembly.GetExecutingAssembly();
-				Object myObject = XamlReader.Load(new StreamReader
-					(myAssembly.GetManifestResourceStream("Blind.xaml"), Encoding.UTF8).BaseStream);
+				Object myObject;
+				using (StreamReader reader = new StreamReader
+					(myAssembly.GetManifestResourceStream("Blind.xaml"), Encoding.UTF8))
+					myObject = XamlReader.Load(reader.BaseStream);
 				FrameworkElement render = (FrameworkElement)myObject;
 				Image image = (Image)render.FindName("image");
 				if (image != null)
@@ -906,8 +908,10 @@ namespace MediaPlugins
 			try
 			{
 				Assembly myAssembly = Assembly.GetExecutingAssembly();
-				Object myObject = XamlReader.Load(new StreamReader
-					(myAssembly.GetManifestResourceStream("Blur.xaml"), Encoding.UTF8).BaseStream);
+				Object myObject;
+				using (StreamReader reader = new StreamReader
+					(myAssembly.GetManifestResourceStream("Blur.xaml"), Encoding.UTF8))
+					myObject = XamlReader.Load(reader.BaseStream);
 				return (UIElement)myObject;
 			}
 			catch (Exception e)

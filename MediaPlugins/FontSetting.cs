@@ -107,6 +107,7 @@ namespace MediaPlugins
 			Module1.SelectObject(hdc, old_font);
 			Module1.DeleteObject(hfont);
 			hfont = null;
+			is_begin = false;
 			return true;
 		}
 
@@ -140,7 +141,9 @@ namespace MediaPlugins
 		[System.Runtime.CompilerServices.SpecialName]
 		public virtual unsafe FontSetting op_Assign(FontSetting f_)
 		{
+			System.Drawing.Font old_font_object = font;
 			font = (System.Drawing.Font)f_.font.Clone();
+			if (old_font_object != null) old_font_object.Dispose();
 			is_begin = f_.is_begin;
 			hdc = f_.hdc;
 			old_font = f_.old_font;
@@ -168,6 +171,13 @@ namespace MediaPlugins
 			{
 				MyAllocHandle.free(d3d_bitmap);
 				MyAllocHandle.free(glyph_bitmap);
+				d3d_bitmap = null;
+				glyph_bitmap = null;
+				if (font != null)
+				{
+					font.Dispose();
+					font = null;
+				}
 			}
 			else
 			{

@@ -388,9 +388,10 @@ namespace MediaPlugins{
                 Assembly myAssembly = Assembly.GetExecutingAssembly();
 
                 // Xamlファイルを読み込む
-                Stream reader
-                    = myAssembly.GetManifestResourceStream(@"Glow.xaml");
-                FrameworkElement element = (FrameworkElement)XamlReader.Load(new StreamReader(reader, Encoding.UTF8).BaseStream);
+                FrameworkElement element;
+                using (Stream reader
+                    = myAssembly.GetManifestResourceStream(@"Glow.xaml"))
+                    element = (FrameworkElement)XamlReader.Load(new StreamReader(reader, Encoding.UTF8).BaseStream);
 
                 // 画像用意
                 System.Windows.Controls.Image image =   

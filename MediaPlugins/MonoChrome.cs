@@ -314,8 +314,8 @@ namespace MediaPlugins{
             {
                 myAssembly = Assembly.GetExecutingAssembly();
 
-                StreamReader sr = new StreamReader(myAssembly.GetManifestResourceStream("MonoChrome.xaml"), Encoding.UTF8);
-                fram = (FrameworkElement)XamlReader.Load(sr.BaseStream);
+                using (StreamReader sr = new StreamReader(myAssembly.GetManifestResourceStream("MonoChrome.xaml"), Encoding.UTF8))
+                    fram = (FrameworkElement)XamlReader.Load(sr.BaseStream);
 
                 image = (Image)fram.FindName("image");
                 if (image != null)

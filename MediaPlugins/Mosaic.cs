@@ -261,8 +261,8 @@ namespace MediaPlugins{
             {
                 myAssembly = Assembly.GetExecutingAssembly();
 
-                StreamReader sr = new StreamReader(myAssembly.GetManifestResourceStream("Mosaic.xaml"), Encoding.UTF8);
-                fram = (FrameworkElement)XamlReader.Load(sr.BaseStream);
+                using (StreamReader sr = new StreamReader(myAssembly.GetManifestResourceStream("Mosaic.xaml"), Encoding.UTF8))
+                    fram = (FrameworkElement)XamlReader.Load(sr.BaseStream);
 
                 image = (Image)fram.FindName("image");
                 if (image != null)

@@ -75,6 +75,7 @@ namespace MediaPlugins
                 {
                     long audio_duration;
                     media_info = QTPlayer.readMediaInfo(fileUri, out audio_duration);
+                    this.Error = null;
                 }
                 catch (Exception e)
                 {

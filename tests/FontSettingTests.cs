@@ -29,6 +29,9 @@ namespace melvimex.Tests
 				Assert.True(Selected == before);
 				// End が選んでいたフォントを削除している
 				Assert.False(Module1.DeleteObject(hfont));
+				Assert.False(setting.IsValid());
+				Assert.False(setting.End());
+				Assert.True(Selected == before);
 			}
 		}
 
@@ -41,6 +44,32 @@ namespace melvimex.Tests
 				Assert.False(setting.IsValid());
 				setting.Set("DejaVu Sans", 12f);
 				Assert.False(setting.End());
+			}
+		}
+
+		// 持っているフォントを見るための派生
+		private class Probe : FontSetting
+		{
+			public System.Drawing.Font Font { get { return font; } }
+		}
+
+		[Fact]
+		public void AssignAndDisposeReleaseTheFontsTheyDrop()
+		{
+			Probe setting = new Probe();
+			using (FontSetting other = new FontSetting())
+			{
+				setting.Set("DejaVu Sans", 12f);
+				other.Set("DejaVu Serif", 10f);
+				System.Drawing.Font replaced = setting.Font;
+				setting.op_Assign(other);
+				Assert.Throws<System.ArgumentException>(() => replaced.GetHeight());
+				Assert.True(setting.op_Equality(other));
+
+				System.Drawing.Font assigned = setting.Font;
+				setting.Dispose();
+				Assert.Throws<System.ArgumentException>(() => assigned.GetHeight());
+				setting.Dispose(); // 二度目の Dispose はバッファを解放し直さない
 			}
 		}
 

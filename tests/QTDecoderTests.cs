@@ -123,6 +123,12 @@ namespace melvimex.Tests
 			decoder.initMediaInfo(true);
 			Assert.Null(decoder.getMediaInfo());
 			Assert.Equal(0, decoder.Width);
+
+			// 読めるファイルに置き換えて読み直すと失敗の理由は消える
+			File.Copy(this.makeClip(), path, true);
+			decoder.initMediaInfo(true);
+			Assert.Equal(16, decoder.Width);
+			Assert.Null(decoder.Error);
 		}
 
 		[Fact]
