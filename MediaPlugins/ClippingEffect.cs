@@ -80,6 +80,7 @@ namespace MediaPlugins
 
 			result.SetPluginResource(resource);
 			result.ParamList = paramDeepCopy();
+			result.Particles.AddRange(particlesDeepCopy());
 
 			return result;
 		}

@@ -372,6 +372,7 @@ namespace MediaPlugins
 			BlindEffect create = new BlindEffect();
 			create.SetPluginResource(this.sharedResource);
 			create.ParamList = this.paramDeepCopy();
+			create.Particles.AddRange(this.particlesDeepCopy());
 			return create;
 		}
 
@@ -695,6 +696,7 @@ namespace MediaPlugins
 			BlurEffect create = new BlurEffect();
 			create.SetPluginResource(this.sharedResource);
 			create.ParamList = this.paramDeepCopy();
+			create.Particles.AddRange(this.particlesDeepCopy());
 			return create;
 		}
 

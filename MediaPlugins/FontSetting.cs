@@ -144,6 +144,8 @@ namespace MediaPlugins
 			System.Drawing.Font old_font_object = font;
 			font = (System.Drawing.Font)f_.font.Clone();
 			if (old_font_object != null) old_font_object.Dispose();
+			name = f_.name;
+			size = f_.size;
 			is_begin = f_.is_begin;
 			hdc = f_.hdc;
 			old_font = f_.old_font;

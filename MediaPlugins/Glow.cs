@@ -93,6 +93,7 @@ namespace MediaPlugins{
             Glow plugin = new Glow();
             plugin.SetPluginResource(r);
             plugin.ParamList = paramDeepCopy();
+            plugin.Particles.AddRange(particlesDeepCopy());
             return plugin;
         }
 

@@ -86,6 +86,7 @@ namespace MediaPlugins {
             InvertColors plugin = new InvertColors();
             plugin.SetPluginResource(r);
             plugin.ParamList = paramDeepCopy();
+            plugin.Particles.AddRange(particlesDeepCopy());
             return plugin;
         }
 

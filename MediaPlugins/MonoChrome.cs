@@ -67,6 +67,7 @@ namespace MediaPlugins{
 			MonoChrome newPtr = new MonoChrome();
 			newPtr.SetPluginResource(this.mMonoChromeResource);
 			newPtr.ParamList = this.paramDeepCopy();
+			newPtr.Particles.AddRange(this.particlesDeepCopy());
 			return newPtr;
 		}
 

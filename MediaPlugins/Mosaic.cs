@@ -62,6 +62,7 @@ namespace MediaPlugins{
 			MosaicEffect newPtr = new MosaicEffect();
 			newPtr.SetPluginResource(this.mMosaicEffectResource);
 			newPtr.ParamList = this.paramDeepCopy();
+			newPtr.Particles.AddRange(this.particlesDeepCopy());
 			return newPtr;
 		}
 

@@ -26,13 +26,17 @@ namespace MediaPlugins
                 context.Error = e;
                 context.Failed = true;
             }
-            if (context.CancelRequested || context.Failed)
+            // 取り消しがスレッドの終了後なら、作ったものは releaseLoading が解放する
+            lock (context)
             {
-                if (context.Player != null) { context.Player.Dispose(); context.Player = null; }
-                if (context.Vertex != null) { context.Vertex.Dispose(); context.Vertex = null; }
-                if (context.Texture != null) { context.Texture.Dispose(); context.Texture = null; }
+                if (context.CancelRequested || context.Failed)
+                {
+                    if (context.Player != null) { context.Player.Dispose(); context.Player = null; }
+                    if (context.Vertex != null) { context.Vertex.Dispose(); context.Vertex = null; }
+                    if (context.Texture != null) { context.Texture.Dispose(); context.Texture = null; }
+                }
+                Volatile.Write(ref context.IsActive, false);
             }
-            Volatile.Write(ref context.IsActive, false);
         }
 
         // スレッドが終わっていれば結果を受け取り、Creating から Created (失敗なら None) に遷移する

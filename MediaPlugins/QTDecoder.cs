@@ -49,7 +49,18 @@ namespace MediaPlugins
             {
                 if(local_thread_params != null)
                 {
-                    local_thread_params.CancelRequested = true;
+                    DecodeContext context = local_thread_params;
+                    lock (context)
+                    {
+                        context.CancelRequested = true;
+                        // 読み込みが終わっていれば、受け取られなかったものをここで解放する
+                        if (!context.IsActive)
+                        {
+                            if (context.Player != null) { context.Player.Dispose(); context.Player = null; }
+                            if (context.Vertex != null) { context.Vertex.Dispose(); context.Vertex = null; }
+                            if (context.Texture != null) { context.Texture.Dispose(); context.Texture = null; }
+                        }
+                    }
                 }
             }
             audioFirstFrameChecker = false;

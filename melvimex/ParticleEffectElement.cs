@@ -63,8 +63,14 @@ namespace melvimex
 		{
 			ParticleEffectElement copy = (ParticleEffectElement)base.deepCopy();
 			copy.rectVertex = null;
-			copy.particles = this.particles.ConvertAll(p => new C_Particle(p.X, p.Y, p.Radius));
+			copy.particles = this.particlesDeepCopy();
 			return copy;
+		}
+
+		/// <summary>粒子(ペンで塗った範囲)の複製。deepCopy で新しく作った複製に渡す</summary>
+		protected List<C_Particle> particlesDeepCopy()
+		{
+			return this.particles.ConvertAll(p => new C_Particle(p.X, p.Y, p.Radius));
 		}
 
 		/// <summary>派生クラスのリソースに粒子の描画に使うものを作る</summary>

@@ -65,6 +65,7 @@ namespace melvimex.Tests
 				setting.op_Assign(other);
 				Assert.Throws<System.ArgumentException>(() => replaced.GetHeight());
 				Assert.True(setting.op_Equality(other));
+				Assert.Equal(10f, setting.GetSize());
 
 				System.Drawing.Font assigned = setting.Font;
 				setting.Dispose();
