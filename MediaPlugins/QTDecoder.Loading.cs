@@ -31,9 +31,7 @@ namespace MediaPlugins
             {
                 if (context.CancelRequested || context.Failed)
                 {
-                    if (context.Player != null) { context.Player.Dispose(); context.Player = null; }
-                    if (context.Vertex != null) { context.Vertex.Dispose(); context.Vertex = null; }
-                    if (context.Texture != null) { context.Texture.Dispose(); context.Texture = null; }
+                    context.release();
                 }
                 Volatile.Write(ref context.IsActive, false);
             }

@@ -32,6 +32,14 @@ namespace MediaPlugins
             public bool IsActive;
             public bool IsReady;
             public bool CancelRequested;
+
+            // 読み込みで作ったものを解放する
+            public void release()
+            {
+                if (Player != null) { Player.Dispose(); Player = null; }
+                if (Vertex != null) { Vertex.Dispose(); Vertex = null; }
+                if (Texture != null) { Texture.Dispose(); Texture = null; }
+            }
         };
 
         DecodeContext local_thread_params = null;
@@ -49,17 +57,11 @@ namespace MediaPlugins
             {
                 if(local_thread_params != null)
                 {
-                    DecodeContext context = local_thread_params;
-                    lock (context)
+                    lock (local_thread_params)
                     {
-                        context.CancelRequested = true;
+                        local_thread_params.CancelRequested = true;
                         // 読み込みが終わっていれば、受け取られなかったものをここで解放する
-                        if (!context.IsActive)
-                        {
-                            if (context.Player != null) { context.Player.Dispose(); context.Player = null; }
-                            if (context.Vertex != null) { context.Vertex.Dispose(); context.Vertex = null; }
-                            if (context.Texture != null) { context.Texture.Dispose(); context.Texture = null; }
-                        }
+                        if (!local_thread_params.IsActive) local_thread_params.release();
                     }
                 }
             }
